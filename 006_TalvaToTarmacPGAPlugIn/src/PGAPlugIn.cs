@@ -201,6 +201,58 @@ namespace TalvaTo.Tarmac.PGA.PlugIn
         {
         }
 
+        public void UpdatePlugIn()
+        {
+        }
+
+        public void HandlePlugInSettingsMenuClick(int menuId)
+        {
+        }
+
+        public string GetStatusBarText()
+        {
+            return string.Empty;
+        }
+
+        public string GetSensorExtraTextLine1(int controllerIndex, int sensorIndex)
+        {
+            return string.Empty;
+        }
+
+        public string GetSensorExtraTextLine2(int controllerIndex, int sensorIndex)
+        {
+            return string.Empty;
+        }
+
+        public string GetSensorExtraTextLine3(int controllerIndex, int sensorIndex)
+        {
+            return string.Empty;
+        }
+
+        public string GetSensorExtraTextLine4(int controllerIndex, int sensorIndex)
+        {
+            return string.Empty;
+        }
+
+        public string GetControllerExtraTextLine1(int controllerIndex)
+        {
+            return string.Empty;
+        }
+
+        public string GetControllerExtraTextLine2(int controllerIndex)
+        {
+            return string.Empty;
+        }
+
+        public TarmacDialogResult ShowSettingsDialog(int controllerIndex, object xamlRoot)
+        {
+            return new TarmacDialogResult() { Success = true, ResultType = TarmacDialogResultType.Nop, Message = string.Empty };
+        }
+
+        public void LoadSettings()
+        {
+        }
+
         public void SetIsEnabled(bool status)
         {
             IsPlugInEnabled = status;

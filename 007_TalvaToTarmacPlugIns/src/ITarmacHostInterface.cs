@@ -13,7 +13,9 @@ namespace TalvaTo.Tarmac.PlugIns
         Warning = 1,
         Error = 2,
         Other = 3,
-        Debug = 4
+        Debug = 4,
+        Nop = 5,
+        Ok = 6
     }
 
     /// <summary>

@@ -136,6 +136,28 @@ public class StatisticsPlugIn : ITarmacPlugInInterface
 		//nothing to do
 	}
 
+	public void HandlePlugInSettingsMenuClick(int menuId)
+	{
+	}
+
+	public void HandleSensorActionMenuClick(int controllerIndex, int sensorIndex, int menuId)
+	{
+	}
+
+	public string GetStatusBarText()
+	{
+		return string.Empty;
+	}
+
+	public TarmacDialogResult ShowSettingsDialog(int controllerIndex, object xamlRoot)
+	{
+		return new TarmacDialogResult() { Success = true, ResultType = TarmacDialogResultType.Nop, Message = string.Empty };
+	}
+
+	public void LoadSettings()
+	{
+	}
+
 	public bool GetIsEnabled()
 	{
 		return this.IsPlugInEnabled;

@@ -844,7 +844,7 @@ internal class PlugInHost : ITarmacHostInterface
     {
         // Success stays true with an empty message only when all three writes succeed. An
         // out-of-range index throws to the caller, because this method has no catch.
-        TarmacDialogResult returnValue = new TarmacDialogResult() { Success = true, ResultType = TarmacDialogResultType.Info, Message = string.Empty };
+        TarmacDialogResult returnValue = new TarmacDialogResult() { Success = true, ResultType = TarmacDialogResultType.Information, Message = string.Empty };
 
         // The three descriptors are written in a fixed order and the method stops at the first
         // failure. A failed model write therefore leaves the new manufacturer already applied.
