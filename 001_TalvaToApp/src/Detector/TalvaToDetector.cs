@@ -8,6 +8,7 @@ using System.Linq;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Win32Support = TalvaTo.App.Detector.Enums;
 
 namespace TalvaTo.App.Detector
 {

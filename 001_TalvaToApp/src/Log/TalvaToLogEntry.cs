@@ -88,9 +88,9 @@ namespace TalvaTo.App.Log
             XElement xe = new XElement("logentry");
             xe.SetAttributeValue("type", this.Type.ToString());
             xe.SetAttributeValue("title", this.Title);
-            // Day comes before month, on a 24-hour clock. Fractional seconds and time zone are not
-            // kept.
-            xe.SetAttributeValue("when", this.When.ToString("dd/MM/yyyy HH:mm:ss"));
+            // Year first, on a 24-hour clock, so DateTime.Parse reads it back in any culture.
+            // Fractional seconds and time zone are not kept.
+            xe.SetAttributeValue("when", this.When.ToString("yyyy-MM-dd HH:mm:ss"));
             // Text is stored as a CDATA section, and the constructor reads it back through
             // xe.Value.
             xe.Add(new XCData(this.Text));

@@ -124,7 +124,7 @@ namespace TalvaTo.App.MessagesFromHQ
             messagefromhqitem.Add(body);
 
             XElement when = new XElement("When");
-            when.Value = this.When.ToString("dd/MM/yyyy HH:mm:ss");
+            when.Value = this.When.ToString("yyyy-MM-dd HH:mm:ss");
             messagefromhqitem.Add(when);
 
             return messagefromhqitem;

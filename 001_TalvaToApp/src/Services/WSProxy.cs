@@ -33,6 +33,25 @@ namespace TalvaTo.App.Services
         }
 
         /// <summary>
+        /// Sends an op payload through ExecuteOpAsync. HQ's reply is the first element; an empty
+        /// reply, or no connection, gives an empty array. The names and values are extra
+        /// arguments that no caller uses yet; they are not sent.
+        /// </summary>
+        public static async Task<string[]> ExecuteAsync(string payload, string[] names, string[] values)
+        {
+            string reply = await ExecuteOpAsync(payload);
+            return string.IsNullOrEmpty(reply) ? new string[0] : new string[] { reply };
+        }
+
+        /// <summary>
+        /// ExecuteAsync for callers that wait on a worker thread.
+        /// </summary>
+        public static string[] Execute(string payload, string[] names, string[] values)
+        {
+            return Task.Run(() => ExecuteAsync(payload, names, values)).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
         /// On failure this returns an empty string rather than firmware content, so callers must
         /// treat empty as "nothing downloaded".
         /// </summary>

@@ -108,9 +108,9 @@ namespace TalvaTo.App.Services.Settings.CustomControllerSettings
         {
             try
             {
-                string result = await ExecuteOp.CallAsync(new ExecuteOp()
+                string result = await TarmacOp.CallAsync(new TarmacOp()
                 {
-                    Action = ExecuteOpAction.RetrieveCustomerSettings,
+                    Action = TarmacOpAction.RetrieveCustomerSettings,
                     Argument1 = Convert.ToInt32(type).ToString(),
                     Argument2 = typeID1,
                     Argument3 = typeID2,
@@ -147,9 +147,9 @@ namespace TalvaTo.App.Services.Settings.CustomControllerSettings
             string xml = settings.ToXml();
             string base64 = Convert.ToBase64String(Encoding.Unicode.GetBytes(xml));
 
-            var result = await ExecuteOp.CallAsync(new ExecuteOp()
+            var result = await TarmacOp.CallAsync(new TarmacOp()
             {
-                Action = ExecuteOpAction.SaveCustomerSettings,
+                Action = TarmacOpAction.SaveCustomerSettings,
                 Argument1 = Convert.ToInt32(type).ToString(),
                 Argument2 = typeID1,
                 Argument3 = typeID2,

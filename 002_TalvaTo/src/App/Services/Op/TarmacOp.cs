@@ -1,5 +1,7 @@
 using System;
+using System.Threading.Tasks;
 using System.Xml.Linq;
+using TalvaTo.App.Services.Payload;
 
 namespace TalvaTo.App.Services.Op
 {
@@ -84,6 +86,17 @@ namespace TalvaTo.App.Services.Op
             xmlElement.Add(xmlArgument8);
 
             return xdoc.ToString();
+        }
+        #endregion
+
+        #region Call
+        /// <summary>
+        /// Sends the op to HQ as a Clean StringPayload and returns the text of the reply; empty
+        /// when HQ could not be reached.
+        /// </summary>
+        public static async Task<string> CallAsync(TarmacOp op)
+        {
+            return await WSProxy.ExecuteOpAsync(new StringPayload(op.ToString(), PayloadType.Clean).ToPayload());
         }
         #endregion
     }

@@ -1,0 +1,8 @@
+namespace TalvaTo.App.Detector
+{
+    public enum TalvaToDetectorState
+    {
+        NotRunning,
+        Running
+    }
+}
