@@ -29,6 +29,7 @@ namespace TalvaTo.Tarmac
             TarmacAppSettings.Load();
 
             m_window = new MainWindow();
+            m_window.Closed += (sender, e) => OnExit();
             m_window.Activate();
 
             TalvaToLog.ApplicationLog?.LogInformation("Tarmac started", String.Empty);

@@ -25,12 +25,13 @@ namespace TalvaTo.App.HID.Reports
     }
 
     /// <summary>
-    /// Input report 0x43: sample usage; no field of it is read.
+    /// Input report 0x43: how each usage is sampled; the gain code SetGainReport last set.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1, Size = 64)]
     public struct GetRuntimeInformationSampleUsageReport
     {
         public byte ReportID;
+        public byte Gain1, Gain2, Gain3, Gain4, Gain5, Gain6, Gain7;
     }
 
     /// <summary>

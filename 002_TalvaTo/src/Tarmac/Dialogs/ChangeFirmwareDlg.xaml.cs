@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
+using Path = System.IO.Path;
 using ItSoftware.Core.Extensions;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;

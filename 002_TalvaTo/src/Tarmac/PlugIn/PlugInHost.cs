@@ -1,6 +1,7 @@
 using ItSoftware.Core.Extensions;
 using Microsoft.UI.Xaml;
 using TalvaTo.App.HID;
+using Reports = TalvaTo.App.HID.Reports;
 using TalvaTo.App.Log;
 using TalvaTo.Tarmac.Code;
 using TalvaTo.Tarmac.PlugIns;
@@ -1070,6 +1071,86 @@ internal class PlugInHost : ITarmacHostInterface
         }
 
         ExecuteColorUpdate = true;
+    }
+
+    public string GetHeaderFontName()
+    {
+        return ViewModel.ColorScheme.HeaderFontName;
+    }
+
+    public float GetHeaderFontSize()
+    {
+        return ViewModel.ColorScheme.HeaderFontSize;
+    }
+
+    public void SetHeaderFontName(string fontName)
+    {
+        ViewModel.ColorScheme.HeaderFontName = fontName;
+    }
+
+    public void SetHeaderFontSize(float fontSize)
+    {
+        ViewModel.ColorScheme.HeaderFontSize = fontSize;
+    }
+
+    public string GetBodyFontName()
+    {
+        return ViewModel.ColorScheme.BodyFontName;
+    }
+
+    public float GetBodyFontSize()
+    {
+        return ViewModel.ColorScheme.BodyFontSize;
+    }
+
+    public void SetBodyFontName(string fontName)
+    {
+        ViewModel.ColorScheme.BodyFontName = fontName;
+    }
+
+    public void SetBodyFontSize(float fontSize)
+    {
+        ViewModel.ColorScheme.BodyFontSize = fontSize;
+    }
+
+    public string GetExtraFontName()
+    {
+        return ViewModel.ColorScheme.ExtraFontName;
+    }
+
+    public float GetExtraFontSize()
+    {
+        return ViewModel.ColorScheme.ExtraFontSize;
+    }
+
+    public void SetExtraFontName(string fontName)
+    {
+        ViewModel.ColorScheme.ExtraFontName = fontName;
+    }
+
+    public void SetExtraFontSize(float fontSize)
+    {
+        ViewModel.ColorScheme.ExtraFontSize = fontSize;
+    }
+
+    public string GetStatusFontName()
+    {
+        return ViewModel.ColorScheme.StatusFontName;
+    }
+
+    public float GetStatusFontSize()
+    {
+        return ViewModel.ColorScheme.StatusFontSize;
+    }
+
+    public void SetStatusFontName(string fontName)
+    {
+        ViewModel.ColorScheme.StatusFontName = fontName;
+    }
+
+    public void SetStatusFontSize(float fontSize)
+    {
+        ViewModel.ColorScheme.StatusFontSize = fontSize;
     }
 
     public bool ValidateLicense(string licenseKey, string plugInName)

@@ -156,7 +156,7 @@ namespace PlugIn.TalvaTo.Tarmac.CustomizeUI.PlugIn
             // license.key on disk in between has no effect until one of these runs.
             IsPlugInAuthorized = ValidatePlugInIsAuthorized();
 
-            TarmacPlugInAbility lResult = new();
+            TarmacPlugInAbility lResult = new() { Name = this.Name };
             lResult.Name = this.Name;
             lResult.StatusBar = false;
             lResult.SensorActionMenu = false;
