@@ -9,10 +9,14 @@ using Microsoft.UI.Xaml.Media;
 using PlugIn.TalvaTo.Tarmac.CustomizeUI.PlugIn;
 using TalvaTo.App.Detector;
 using TalvaTo.App.Log;
+using TalvaTo.App.Services;
+using TalvaTo.App.Services.Op;
+using TalvaTo.App.Services.Payload;
 using TalvaTo.Ignition.Code;
 using TalvaTo.Tarmac.ABS.PlugIn;
 using TalvaTo.Tarmac.Code;
 using TalvaTo.Tarmac.Code.Settings;
+using TalvaTo.Tarmac.Dialogs;
 using TalvaTo.Tarmac.PGA.PlugIn;
 using TalvaTo.Tarmac.PlugIn;
 using TalvaTo.Tarmac.PlugIn.HIDD;
@@ -128,6 +132,55 @@ namespace TalvaTo.Tarmac
             Close();
         }
 
+        private async Task<ContentDialogResult> ShowDialogAsync(ContentDialog dialog)
+        {
+            dialog.XamlRoot = Content.XamlRoot;
+            return await dialog.ShowAsync();
+        }
+
+        private async void MenuAbout_Click(object sender, RoutedEventArgs e)
+        {
+            await ShowDialogAsync(new AboutDlg());
+        }
+
+        private async void MenuSettings_Click(object sender, RoutedEventArgs e)
+        {
+            await ShowDialogAsync(new AppSettingsDlg(this));
+        }
+
+        private async void MenuCrashRecovery_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new CrashRecoveryDlg();
+            await ShowDialogAsync(dialog);
+            if (dialog.RanWithIssues)
+                await ShowTextAsync("Crash recovery", dialog.IssueMessage, null);
+        }
+
+        private async void MenuChangeFirmware_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new ChangeFirmwareDlg((DeviceWrapper)((FrameworkElement)sender).Tag);
+            await ShowDialogAsync(dialog);
+            if (dialog.RanWithIssues)
+                await ShowTextAsync("Change firmware", dialog.IssueMessage, null);
+        }
+
+        /// <summary>
+        /// Shows the wait dialog while HQ answers an op; any answer at all means HQ was reached.
+        /// </summary>
+        private async void MenuConnectToServer_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new ConnectToServerDlg();
+            _ = ShowDialogAsync(dialog);
+            string reply = await WSProxy.ExecuteOpAsync(new StringPayload(new TarmacOp().ToString(), PayloadType.Clean).ToPayload());
+            dialog.Hide();
+            await ShowTextAsync("TalvaTo HQ", string.IsNullOrEmpty(reply) ? $"HQ at {WSProxy.WebServiceUrl} could not be reached." : $"Connected to HQ at {WSProxy.WebServiceUrl}.", null);
+        }
+
+        private async void SensorCalibrate_Click(DeviceSensorWrapper sensor)
+        {
+            await ShowDialogAsync(new CalibrateDlg(sensor));
+        }
+
         /// <summary>
         /// Per plug-in: switch it on or off, its settings dialog, and its licence.
         /// </summary>
@@ -204,7 +257,7 @@ namespace TalvaTo.Tarmac
         }
 
         /// <summary>
-        /// The sensor menus of the active plug-ins that offer one.
+        /// Calibration, then the sensor menus of the active plug-ins that offer one.
         /// </summary>
         private void SensorPanel_RightTapped(object sender, RightTappedRoutedEventArgs e)
         {
@@ -213,13 +266,15 @@ namespace TalvaTo.Tarmac
             int controllerIndex = ViewModel.Devices.IndexOf(sensor.DeviceWrapper);
             int sensorIndex = sensor.DeviceWrapper.Sensors.IndexOf(sensor);
             var flyout = new MenuFlyout();
+            var calibrate = new MenuFlyoutItem() { Text = "Calibrate..." };
+            calibrate.Click += (s, args) => SensorCalibrate_Click(sensor);
+            flyout.Items.Add(calibrate);
             foreach (PlugInData data in ActivePlugIns(ability => ability.SensorActionMenu))
             {
                 foreach (TarmacMenuItem item in data.PlugIn.GetSensorActionMenuItems(controllerIndex, sensorIndex))
                     flyout.Items.Add(ToMenuItem(data.PlugIn, item, controllerIndex, sensorIndex));
             }
-            if (flyout.Items.Count > 0)
-                flyout.ShowAt(panel, e.GetPosition(panel));
+            flyout.ShowAt(panel, e.GetPosition(panel));
         }
 
         private static MenuFlyoutItemBase ToMenuItem(ITarmacPlugInInterface plugIn, TarmacMenuItem item, int controllerIndex, int sensorIndex)

@@ -18,10 +18,18 @@ namespace TalvaTo.Ignition.Code
 
         public static string LogFilename { get; } = Path.Combine(ApplicationDataDirectory, "Tarmac.log.xml");
 
+        /// <summary>
+        /// Creates the folders, and puts the firmware uploader scripts that ship with the program
+        /// into the application data folder, where the firmware dialogs run them.
+        /// </summary>
         public static void EnsureDirectoryExistence()
         {
             Directory.CreateDirectory(ApplicationDataDirectory);
             Directory.CreateDirectory(PlugInDirectory);
+            foreach (string script in Directory.GetFiles(AppContext.BaseDirectory, "*.bat"))
+            {
+                File.Copy(script, Path.Combine(ApplicationDataDirectory, Path.GetFileName(script)), true);
+            }
         }
     }
 }
