@@ -83,6 +83,12 @@ namespace TalvaTo.Tests
             var loaded = new TalvaToMessagesFromHQ(file, true);
             Assert.Equal(4, loaded.Messages.Single().PK);
             Assert.Equal(new DateTime(2026, 12, 13, 10, 0, 0), loaded.Messages[0].When);
+
+            // A later version of a known message replaces it in place.
+            string hqMessages = Path.Combine(hq.DataFolder, "messages.xml");
+            File.WriteAllText(hqMessages, File.ReadAllText(hqMessages).Replace("Hello", "Updated").Replace("10:00:00", "12:00:00"));
+            loaded.RetrieveMessagesFromServer();
+            await WaitFor(() => loaded.Messages.Single().Title == "Updated");
         }
 
         [Fact]
@@ -142,6 +148,7 @@ namespace TalvaTo.Tests
             Assert.Equal(new[] { false, true }, all.Select(f => f.IsBeta));
 
             Assert.Equal(hq.Image, DeviceFirmwareResult.DownloadFirmware(all[0]));
+            Assert.Null(DeviceFirmwareResult.DownloadFirmware(new DeviceFirmwareResult(LibraryTests.FirmwareXml("TalvaTo Unknown", "TalvaTo Unknown"))));
         }
 
         [Fact]

@@ -168,7 +168,7 @@ namespace TalvaTo.App.MessagesFromHQ
                     {
                         int existindex = this.Messages.IndexOf(existitem);
                         this.Messages.Insert(existindex, item);
-                        this.Messages.Remove(existitem);
+                        this.Messages.RemoveAt(existindex + 1);
                     }
                 }
             }
