@@ -170,9 +170,10 @@ namespace TalvaTo.Tarmac
         private async void MenuConnectToServer_Click(object sender, RoutedEventArgs e)
         {
             var dialog = new ConnectToServerDlg();
-            _ = ShowDialogAsync(dialog);
+            Task<ContentDialogResult> showing = ShowDialogAsync(dialog);
             string reply = await WSProxy.ExecuteOpAsync(new StringPayload(new TarmacOp().ToString(), PayloadType.Clean).ToPayload());
             dialog.Hide();
+            await showing;
             await ShowTextAsync("TalvaTo HQ", string.IsNullOrEmpty(reply) ? $"HQ at {WSProxy.WebServiceUrl} could not be reached." : $"Connected to HQ at {WSProxy.WebServiceUrl}.", null);
         }
 
