@@ -27,6 +27,7 @@ namespace TalvaTo.Tarmac
             TalvaToLog.ApplicationLog = new TalvaToLog(TarmacDirectories.LogFilename, "Tarmac", false);
 
             TarmacAppSettings.Load();
+            TarmacAppSettings.ApplyRunAtLogon();
 
             m_window = new MainWindow();
             m_window.Closed += (sender, e) => OnExit();

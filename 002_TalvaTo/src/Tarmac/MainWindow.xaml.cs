@@ -23,6 +23,7 @@ using TalvaTo.Tarmac.PlugIn.HIDD;
 using TalvaTo.Tarmac.PlugIns;
 using TalvaTo.Tarmac.Statistics.PlugIn;
 using TalvaTo.Tarmac.ViewModel;
+using Windows.Graphics;
 using Windows.UI;
 
 namespace TalvaTo.Tarmac
@@ -47,6 +48,9 @@ namespace TalvaTo.Tarmac
             itemsControlDevices.ItemsSource = ViewModel.Devices;
             SelectedDevicePanelBackgroundColor = ViewModel.ColorScheme.SelectedBgColor;
             SetTopMostWindow(TarmacAppSettings.Settings.TopMostWindow);
+            if (TarmacAppSettings.Settings.EnableStartupMemory && TarmacAppSettings.Settings.WindowWidth > 0)
+                AppWindow.MoveAndResize(new RectInt32(TarmacAppSettings.Settings.WindowX, TarmacAppSettings.Settings.WindowY, TarmacAppSettings.Settings.WindowWidth, TarmacAppSettings.Settings.WindowHeight));
+            SetStatusColors();
 
             PlugInHost = new PlugInHost(ViewModel);
             ITarmacPlugInInterface[] plugIns = { new ABSPlugin(), new PGAPlugIn(), new StatisticsPlugIn(), new HIDDPlugIn(), new CustomizeUIPlugIn() };
@@ -62,7 +66,14 @@ namespace TalvaTo.Tarmac
 
             App.Detector.OnInserted += Detector_OnInserted;
             App.Detector.OnRemoved += Detector_OnRemoved;
-            App.Detector.Start();
+            try
+            {
+                App.Detector.Start();
+            }
+            catch (Exception ex)
+            {
+                TalvaToLog.ApplicationLog?.LogError("[MainWindow].MainWindow | Failed to start the detector.", ex.Message);
+            }
 
             updateTimer.Tick += (sender, e) =>
             {
@@ -70,6 +81,28 @@ namespace TalvaTo.Tarmac
                 textBlockStatus.Text = string.Join("   ", ActivePlugIns(ability => ability.StatusBar).Select(data => data.PlugIn.GetStatusBarText()));
             };
             updateTimer.Start();
+            Closed += MainWindow_Closed;
+        }
+
+        /// <summary>
+        /// Stops what would keep the program alive, and keeps the window's place for the next start.
+        /// </summary>
+        private void MainWindow_Closed(object sender, WindowEventArgs args)
+        {
+            updateTimer.Stop();
+            App.Detector.Stop();
+            foreach (DeviceWrapper wrapper in ViewModel.Devices)
+            {
+                wrapper.Device.StopGathering();
+            }
+            if (AppWindow.Presenter is OverlappedPresenter { State: OverlappedPresenterState.Restored })
+            {
+                TarmacAppSettings.Settings.WindowX = AppWindow.Position.X;
+                TarmacAppSettings.Settings.WindowY = AppWindow.Position.Y;
+                TarmacAppSettings.Settings.WindowWidth = AppWindow.Size.Width;
+                TarmacAppSettings.Settings.WindowHeight = AppWindow.Size.Height;
+                TarmacAppSettings.Save();
+            }
         }
 
         /// <summary>
@@ -83,6 +116,15 @@ namespace TalvaTo.Tarmac
                 selectedDevicePanelBackgroundColor = value;
                 if (selectedPanel != null) selectedPanel.Background = new SolidColorBrush(value);
             }
+        }
+
+        /// <summary>
+        /// The status bar's text is drawn in the scheme's status text colour on its body background.
+        /// </summary>
+        internal void SetStatusColors()
+        {
+            borderStatus.Background = new SolidColorBrush(ViewModel.ColorScheme.BodyBgColor);
+            textBlockStatus.Foreground = new SolidColorBrush(ViewModel.ColorScheme.BodyStatusTextColor);
         }
 
         internal void SetTopMostWindow(bool topMost)

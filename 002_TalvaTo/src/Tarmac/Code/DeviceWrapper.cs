@@ -12,12 +12,14 @@ namespace TalvaTo.Tarmac.Code
     {
         public TalvaToDevice Device { get; }
         public ObservableCollection<DeviceSensorWrapper> Sensors { get; }
+        public ObservableCollection<DeviceButtonWrapper> Buttons { get; }
         public string Name => Device.ProductBitDepthName;
 
         internal DeviceWrapper(TalvaToDevice device, ColorScheme scheme) : base(scheme)
         {
             Device = device;
             Sensors = new ObservableCollection<DeviceSensorWrapper>(device.Sensors.Select(sensor => new DeviceSensorWrapper(this, sensor, scheme)));
+            Buttons = new ObservableCollection<DeviceButtonWrapper>(device.Buttons.Select(button => new DeviceButtonWrapper(this, button, scheme)));
             device.PropertyChanged += (sender, e) => NotifyPropertyChanged(nameof(Name));
         }
     }

@@ -1070,6 +1070,7 @@ internal class PlugInHost : ITarmacHostInterface
             }
         }
 
+        ViewModel.Window.SetStatusColors();
         ExecuteColorUpdate = true;
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml.Linq;
+using Microsoft.Win32;
 using TalvaTo.App.Log;
 using TalvaTo.App.Services;
 using TalvaTo.Ignition.Code;
@@ -20,6 +21,14 @@ namespace TalvaTo.Tarmac.Code.Settings
         public bool EnableBetaSoftware { get; set; }
         public bool EnableStartupMemory { get; set; }
         public bool RunAtLogon { get; set; }
+
+        /// <summary>
+        /// The window's place when it last closed; put back at start when EnableStartupMemory is on.
+        /// </summary>
+        public int WindowX { get; set; }
+        public int WindowY { get; set; }
+        public int WindowWidth { get; set; }
+        public int WindowHeight { get; set; }
 
         /// <summary>
         /// The HQ web service; the default is the HQ stand-in on this machine.
@@ -42,6 +51,10 @@ namespace TalvaTo.Tarmac.Code.Settings
                         EnableBetaSoftware = (bool?)root.Element("EnableBetaSoftware") ?? false,
                         EnableStartupMemory = (bool?)root.Element("EnableStartupMemory") ?? false,
                         RunAtLogon = (bool?)root.Element("RunAtLogon") ?? false,
+                        WindowX = (int?)root.Element("WindowX") ?? 0,
+                        WindowY = (int?)root.Element("WindowY") ?? 0,
+                        WindowWidth = (int?)root.Element("WindowWidth") ?? 0,
+                        WindowHeight = (int?)root.Element("WindowHeight") ?? 0,
                         WebServiceUrl = (string)root.Element("WebServiceUrl") ?? Settings.WebServiceUrl
                     };
                 }
@@ -53,6 +66,25 @@ namespace TalvaTo.Tarmac.Code.Settings
             WSProxy.WebServiceUrl = Settings.WebServiceUrl;
         }
 
+        /// <summary>
+        /// Adds the program to the current user's Run key when RunAtLogon is on, and removes it when off.
+        /// </summary>
+        public static void ApplyRunAtLogon()
+        {
+            try
+            {
+                using RegistryKey run = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run");
+                if (Settings.RunAtLogon)
+                    run.SetValue("Tarmac", $"\"{Environment.ProcessPath}\"");
+                else
+                    run.DeleteValue("Tarmac", false);
+            }
+            catch (Exception ex)
+            {
+                TalvaToLog.ApplicationLog?.LogError("TarmacAppSettings.ApplyRunAtLogon", ex.Message);
+            }
+        }
+
         public static void Save()
         {
             try
@@ -62,6 +94,10 @@ namespace TalvaTo.Tarmac.Code.Settings
                     new XElement("EnableBetaSoftware", Settings.EnableBetaSoftware),
                     new XElement("EnableStartupMemory", Settings.EnableStartupMemory),
                     new XElement("RunAtLogon", Settings.RunAtLogon),
+                    new XElement("WindowX", Settings.WindowX),
+                    new XElement("WindowY", Settings.WindowY),
+                    new XElement("WindowWidth", Settings.WindowWidth),
+                    new XElement("WindowHeight", Settings.WindowHeight),
                     new XElement("WebServiceUrl", Settings.WebServiceUrl))).Save(FileName);
             }
             catch (Exception ex)
