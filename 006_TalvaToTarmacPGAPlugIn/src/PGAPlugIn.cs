@@ -52,7 +52,7 @@ namespace TalvaTo.Tarmac.PGA.PlugIn
 
 
 #pragma warning disable CS8602 // Dereference of a possibly null reference.
-            // The host's current gain code for this sensor, used only to mark which radio item is
+            // The host's current gain for this sensor, used only to mark which radio item is
             // checked.
             int sensorIndexPGA = HostInterface.GetSensorPGA(controllerIndex, sensorIndex);
 #pragma warning restore CS8602 // Dereference of a possibly null reference.
@@ -69,18 +69,17 @@ namespace TalvaTo.Tarmac.PGA.PlugIn
             // branch wins.
             if (firmwareSoftwareID.IndexOf(";adc=ads1256;") > 0)
             {
-                // Here the item Id is the value passed back to the host on click, and IsChecked
-                // compares it with the gain the host reports, so the checked radio follows the
-                // stored code, not the label.
+                // In every branch the item Id is the gain code passed back to the host on click,
+                // and IsChecked compares the gain the host reports with the item's label.
                 MenuItems.Add(new TarmacMenuItem() {Id = PGA_MENU_ID, Name = "PGA", IsSeparator = false, SubMenuItems = new List<TarmacMenuItem>()
                 {
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 1), Id = 1, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 2), Id = 2, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 3), Id = 3, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 4), Id = 4, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 5), Id = 5, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 6), Id = 6, Name = "64", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 7), Id = 7, Name = "64", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 1), Id = 0, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 2), Id = 1, Name = "2", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 4), Id = 2, Name = "4", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 8), Id = 3, Name = "8", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 16), Id = 4, Name = "16", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 32), Id = 5, Name = "32", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 64), Id = 6, Name = "64", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
                 }
                 });
             }
@@ -88,20 +87,17 @@ namespace TalvaTo.Tarmac.PGA.PlugIn
             {
                 MenuItems.Add(new TarmacMenuItem() {Id = PGA_MENU_ID, Name = "PGA", IsSeparator = false, SubMenuItems = new List<TarmacMenuItem>()
                 {
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 0), Id = 0, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 1), Id = 1, Name = "2", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 2), Id = 2, Name = "4", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 3), Id = 3, Name = "8", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 4), Id = 4, Name = "16", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 5), Id = 5, Name = "32", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 1), Id = 0, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 2), Id = 1, Name = "2", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 4), Id = 2, Name = "4", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 8), Id = 3, Name = "8", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 16), Id = 4, Name = "16", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 32), Id = 5, Name = "32", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
                 }
                 });
             }
             else if (firmwareSoftwareID.IndexOf(";adc=hx711;") > 0)
             {
-                // In this branch the item Ids are 0 and 1 but IsChecked compares against 64 and
-                // 128, so a click stores 0 or 1 while the check mark expects the gain value
-                // itself.
                 MenuItems.Add(new TarmacMenuItem() {Id = PGA_MENU_ID, Name = "PGA", IsSeparator = false, SubMenuItems = new List<TarmacMenuItem>()
                 {
                     new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 64), Id = 0, Name = "64", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
@@ -113,14 +109,14 @@ namespace TalvaTo.Tarmac.PGA.PlugIn
             {
                 MenuItems.Add(new TarmacMenuItem() {Id = PGA_MENU_ID, Name = "PGA", IsSeparator = false, SubMenuItems = new List<TarmacMenuItem>()
                 {
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 0), Id = 0, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 1), Id = 1, Name = "2", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 2), Id = 2, Name = "4", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 3), Id = 3, Name = "8", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 4), Id = 4, Name = "16", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 5), Id = 5, Name = "32", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 6), Id = 6, Name = "64", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 7), Id = 7, Name = "128", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 1), Id = 0, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 2), Id = 1, Name = "2", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 4), Id = 2, Name = "4", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 8), Id = 3, Name = "8", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 16), Id = 4, Name = "16", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 32), Id = 5, Name = "32", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 64), Id = 6, Name = "64", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 128), Id = 7, Name = "128", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
                 }
             });
             }

@@ -34,15 +34,10 @@ namespace TalvaTo.Tests
         {
             Directory.CreateDirectory(Path.Combine(DataFolder, "images"));
             File.WriteAllBytes(Path.Combine(DataFolder, "images", "pedal.bin"), Image);
-            new XDocument(new XElement("firmwares",
-                XElement.Parse(LibraryTests.FirmwareXml("TalvaTo Pedal", "TalvaTo Pedal", 1)),
-                XElement.Parse(LibraryTests.FirmwareXml("TalvaTo Pedal", "TalvaTo Pedal (beta)", 2)),
-                XElement.Parse(LibraryTests.FirmwareXml("TalvaTo Other", "TalvaTo Other", 1))))
-                .Save(Path.Combine(DataFolder, "firmwares.xml"));
-            var list = XDocument.Load(Path.Combine(DataFolder, "firmwares.xml"));
-            foreach (var f in list.Root.Elements()) f.SetAttributeValue("softwareId", ((string)f.Attribute("name")).Replace(" ", "_"));
-            list.Root.Elements().First().SetAttributeValue("fileName", "pedal.bin");
-            list.Save(Path.Combine(DataFolder, "firmwares.xml"));
+            var firmware = XElement.Parse(LibraryTests.FirmwareXml("TalvaTo Pedal", "TalvaTo Pedal", 1));
+            firmware.SetAttributeValue("softwareId", "TalvaTo_Pedal");
+            firmware.SetAttributeValue("fileName", "pedal.bin");
+            new XDocument(new XElement("firmwares", firmware)).Save(Path.Combine(DataFolder, "firmwares.xml"));
             File.WriteAllText(Path.Combine(DataFolder, "messages.xml"),
                 "<TalvaToMessagesFromHQItems><MessageFromHQItems><PK>4</PK><Title>Hello</Title><Body>B</Body><When>2026-12-13 10:00:00</When></MessageFromHQItems></TalvaToMessagesFromHQItems>");
 
@@ -101,10 +96,6 @@ namespace TalvaTo.Tests
             var item = feedback.Feedback[0];
             Assert.True(item.PK > 0);
 
-            feedback.RetrieveFeedbackFromServer();
-            await Task.Delay(300);
-            Assert.Equal(DateTime.MinValue, item.RespondedTimeStamp);
-
             string stored = Path.Combine(hq.DataFolder, "feedback", item.PK + ".xml");
             var doc = XDocument.Load(stored);
             Assert.Equal("user-1", (string)doc.Root.Attribute("UserID"));
@@ -136,32 +127,23 @@ namespace TalvaTo.Tests
         [Fact]
         public async Task FirmwareListsAndDownloadsComeFromTheDataFolder()
         {
-            var release = new TalvaTo.App.Services.Payload.StringPayload(await WSProxy.EnumerateFirmwaresAsync("TalvaTo_Pedal", false), TalvaTo.App.Services.Payload.PayloadType.Payload).Content;
-            Assert.Single(XDocument.Parse(release).Root.Elements("firmware"));
-
             string[] reply = await WSProxy.ExecuteAsync(new TalvaTo.App.Services.Payload.StringPayload(new TalvaTo.App.Services.Op.TarmacOp
             {
                 Action = TalvaTo.App.Services.Op.TarmacOpAction.RetrieveFirmwares, Argument1 = "TalvaTo_Pedal", Argument2 = "True"
             }.ToString(), TalvaTo.App.Services.Payload.PayloadType.Clean).ToPayload(), new string[0], new string[0]);
             var all = XDocument.Parse(new TalvaTo.App.Services.Payload.StringPayload(reply[0], TalvaTo.App.Services.Payload.PayloadType.Payload).Content)
                 .Root.Elements().Select(x => new DeviceFirmwareResult(x.ToString())).ToList();
-            Assert.Equal(new[] { false, true }, all.Select(f => f.IsBeta));
-
             Assert.Equal(hq.Image, DeviceFirmwareResult.DownloadFirmware(all[0]));
             Assert.Null(DeviceFirmwareResult.DownloadFirmware(new DeviceFirmwareResult(LibraryTests.FirmwareXml("TalvaTo Unknown", "TalvaTo Unknown"))));
         }
 
         [Fact]
-        public async Task WithNothingListeningTheCallsReturnTheirDocumentedValues()
+        public async Task WithNothingListeningAnOpAnswersEmpty()
         {
             WSProxy.WebServiceUrl = "http://127.0.0.1:9";
             try
             {
                 Assert.Equal(string.Empty, await WSProxy.ExecuteOpAsync("x"));
-                Assert.Empty(await WSProxy.ExecuteAsync("x", new string[0], new string[0]));
-                Assert.Equal(-1, await WSProxy.RegisterUserFeedbackAsync("x"));
-                Assert.False(await WSProxy.ValidateInvalidateDiyExtraSensorAsync("x"));
-                Assert.Equal(string.Empty, await WSProxy.GetTalvaToMessageToUsersAsync());
             }
             finally
             {

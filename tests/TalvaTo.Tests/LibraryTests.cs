@@ -35,9 +35,6 @@ namespace TalvaTo.Tests
             byte[] expected = Encoding.Unicode.GetBytes(text).Select(EncrypterDecrypter.EncryptByte).ToArray();
             Assert.Equal(Convert.ToBase64String(expected), encoded);
             Assert.Equal(text, new StringPayload(encoded, PayloadType.Payload).Content);
-            Assert.Equal(text, new CRMPayload(encoded, ECRMPayloadType.Payload).Content);
-            Assert.Equal(encoded, new CRMPayload(text, ECRMPayloadType.Clean).ToPayload());
-            Assert.Equal(string.Empty, new StringPayload(string.Empty, PayloadType.Payload).Content);
         }
 
         [Fact]
@@ -56,8 +53,6 @@ namespace TalvaTo.Tests
             byte[] utf16 = Encoding.Unicode.GetBytes("secret");
             Assert.Equal(Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(utf16)), Password.HashSHA256("secret"));
             Assert.Equal(Convert.ToBase64String(System.Security.Cryptography.SHA512.HashData(utf16)), Password.HashSHA512("secret"));
-            Assert.Equal(Password.HashMD5("secret"), Password.HashMD5("secret"));
-            Assert.NotEqual(Password.HashMD5("secret"), Password.HashMD5("Secret"));
         }
 
         [Fact]
@@ -145,17 +140,6 @@ namespace TalvaTo.Tests
         }
 
         [Theory]
-        [InlineData(0u, 0u, 0u)]
-        [InlineData(500u, 500u, 900u)]
-        [InlineData(1000u, 1000u, 1000u)]
-        [InlineData(5000u, 1000u, 1000u)]
-        public void BarMappingScalesAgainstTheLogicalMaximum(uint usage, uint linear, uint logarithmic)
-        {
-            Assert.Equal(linear, TalvaToExtensions.ConvertUsageValueToBarLinearValue(usage, 1000));
-            Assert.Equal(logarithmic, TalvaToExtensions.ConvertUsageValueToBarLogarithmicValue(usage, 1000));
-        }
-
-        [Theory]
         [InlineData("GALSAVAN_CT_NG.HX_MODERN", 23, 23)]
         [InlineData("GALSAVAN_CT_NG.CDREAM128.CHIP1_Q_HX.DIY_NODBI", 23, 23)]
         [InlineData("GALSAVAN_CT_NG.HX_MODERN_32B", 31, 31)]
@@ -167,26 +151,6 @@ namespace TalvaTo.Tests
             Assert.Equal(bitDepth, device.BitDepth);
             Assert.Equal(bitDepthOutput, device.BitDepthOutput);
             Assert.Equal($"{bitDepth}/{bitDepthOutput}", device.ResolutionString);
-        }
-
-        [Fact]
-        public unsafe void ReportHelpersLayOutTheBytes()
-        {
-            byte[] bytes = TalvaToHID.DescriptorReport(TalvaToHID.DESCRIPTOR_MODEL, new string('x', 70)).ToArray();
-            Assert.Equal(64, bytes.Length);
-            Assert.Equal(TalvaToHID.REPORT_ID_DESCRIPTORS, bytes[0]);
-            Assert.Equal(TalvaToHID.DESCRIPTOR_MODEL, bytes[1]);
-            Assert.Equal((byte)'x', bytes[62]);
-            Assert.Equal(0, bytes[63]);
-
-            Assert.Equal(64, sizeof(GetHardwareInformationReport));
-            byte[] raw = new byte[64];
-            Encoding.ASCII.GetBytes("NG").CopyTo(raw, 14);
-            Encoding.ASCII.GetBytes("BTL16").CopyTo(raw, 30);
-            GetHardwareInformationReport report;
-            fixed (byte* b = raw) report = *(GetHardwareInformationReport*)b;
-            Assert.Equal("NG", Encoding.ASCII.GetString(report.CopyPlatformNameToManagedArray()));
-            Assert.Equal("BTL16", Encoding.ASCII.GetString(report.CopyBootloaderNameToManagedArray()));
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using TalvaTo.Tarmac.PlugIns;
 
 namespace TalvaTo.Tests
@@ -42,7 +41,21 @@ namespace TalvaTo.Tests
         public int GetSensorCalibrationMinValue(int c, int s) => Controllers[c].Sensors[s].Min;
         public int GetSensorCalibrationMaxValue(int c, int s) => Controllers[c].Sensors[s].Max;
         public int GetSensorCurrentValue(int c, int s) => Controllers[c].Sensors[s].Value;
-        public int GetSensorPGA(int c, int s) => Controllers[c].Sensors[s].Pga;
+        /// <summary>
+        /// As the app's host: Pga is the device's gain code, answered as the gain it stands for by
+        /// the ADC marker in the firmware id; -1 when unknown.
+        /// </summary>
+        public int GetSensorPGA(int c, int s)
+        {
+            int code = Controllers[c].Sensors[s].Pga;
+            string id = Controllers[c].FirmwareId;
+            int[] gains = id.IndexOf(";adc=ads1256;") > 0 ? new[] { 1, 2, 4, 8, 16, 32, 64, 64 }
+                : id.IndexOf(";adc=ads1262;") > 0 ? new[] { 1, 2, 4, 8, 16, 32 }
+                : id.IndexOf(";adc=hx711;") > 0 ? new[] { 64, 128 }
+                : id.IndexOf(";adc=nau7802;") > 0 ? new[] { 1, 2, 4, 8, 16, 32, 64, 128 }
+                : new int[0];
+            return code >= 0 && code < gains.Length ? gains[code] : -1;
+        }
         public int GetSensorRate(int c, int s) => Controllers[c].Sensors[s].Rate;
         public int GetSensorHidRate(int c, int s) => Controllers[c].Sensors[s].HidRate;
         public object GetXamlRoot() => new object();
@@ -103,15 +116,5 @@ namespace TalvaTo.Tests
             string path = Path.Combine(Path.GetTempPath(), "talvato-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(path);
             return path;
-        }
-
-        /// <summary>
-        /// Begins behind the licence check: sets the plug-in's own authorized state, never a key.
-        /// </summary>
-        internal static void Authorize(ITarmacPlugInInterface plugIn)
-        {
-            plugIn.GetType().GetProperty("IsPlugInAuthorized", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(plugIn, true);
-            plugIn.SetIsEnabled(true);
-        }
-    }
+        }    }
 }
