@@ -12,14 +12,12 @@ namespace TalvaTo.Tests
     {
         internal class Sensor
         {
-            public int Min, Max, Value, Pga, Rate, HidRate;
+            public int Pga;
             public bool Abs, AbsActive, Mute, MuteActive;
         }
 
         internal class Controller
         {
-            public TimeSpan UpTime;
-            public int InBits, OutBits;
             public string FirmwareId = string.Empty;
             public List<Sensor> Sensors = new();
         }
@@ -32,15 +30,15 @@ namespace TalvaTo.Tests
         public string GetControllerSerial(int c) => "S" + c;
         public string GetControllerFirmwareName(int c) => "fw";
         public int GetControllerType(int c) => 0;
-        public TimeSpan GetControllerUpTime(int c) => Controllers[c].UpTime;
-        public int GetControllerInBitDepth(int c) => Controllers[c].InBits;
-        public int GetControllerOutBitDepth(int c) => Controllers[c].OutBits;
+        public TimeSpan GetControllerUpTime(int c) => TimeSpan.Zero;
+        public int GetControllerInBitDepth(int c) => 0;
+        public int GetControllerOutBitDepth(int c) => 0;
         public int GetSensorCount(int c) => Controllers[c].Sensors.Count;
         public string GetSensorName(int c, int s) => "Sensor " + s;
         public int GetSensorType(int c, int s) => 0;
-        public int GetSensorCalibrationMinValue(int c, int s) => Controllers[c].Sensors[s].Min;
-        public int GetSensorCalibrationMaxValue(int c, int s) => Controllers[c].Sensors[s].Max;
-        public int GetSensorCurrentValue(int c, int s) => Controllers[c].Sensors[s].Value;
+        public int GetSensorCalibrationMinValue(int c, int s) => 0;
+        public int GetSensorCalibrationMaxValue(int c, int s) => 0;
+        public int GetSensorCurrentValue(int c, int s) => 0;
         /// <summary>
         /// As the app's host: Pga is the device's gain code, answered as the gain it stands for by
         /// the ADC marker in the firmware id; -1 when unknown.
@@ -56,8 +54,8 @@ namespace TalvaTo.Tests
                 : new int[0];
             return code >= 0 && code < gains.Length ? gains[code] : -1;
         }
-        public int GetSensorRate(int c, int s) => Controllers[c].Sensors[s].Rate;
-        public int GetSensorHidRate(int c, int s) => Controllers[c].Sensors[s].HidRate;
+        public int GetSensorRate(int c, int s) => 0;
+        public int GetSensorHidRate(int c, int s) => 0;
         public object GetXamlRoot() => new object();
         public bool GetABSState(int c, int s) => Controllers[c].Sensors[s].Abs;
         public bool GetABSActiveState(int c, int s) => Controllers[c].Sensors[s].AbsActive;
