@@ -66,11 +66,10 @@ namespace TalvaTo.Tarmac.PGA.PlugIn
 #pragma warning restore CS8602 // Dereference of a possibly null reference.
             // The marker is searched with its surrounding semicolons, and a match must start after
             // index 0, so an ID that begins with the marker gets no menu; the first matching
-            // branch wins.
+            // branch wins. In every branch the item Id is the gain code passed back to the host on
+            // click, and IsChecked compares the gain the host reports with the item's label.
             if (firmwareSoftwareID.IndexOf(";adc=ads1256;") > 0)
             {
-                // In every branch the item Id is the gain code passed back to the host on click,
-                // and IsChecked compares the gain the host reports with the item's label.
                 MenuItems.Add(new TarmacMenuItem() {Id = PGA_MENU_ID, Name = "PGA", IsSeparator = false, SubMenuItems = new List<TarmacMenuItem>()
                 {
                     new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 1), Id = 0, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
