@@ -247,6 +247,7 @@ namespace TalvaTo.App.Detector
         {
             if (this.State == TalvaToDetectorState.Running)
             {
+                deviceWatcher.EventArrived -= new EventArrivedEventHandler(UsbDeviceChanged);
                 try
                 {
                     deviceWatcher.Stop();

@@ -1210,105 +1210,114 @@ namespace TalvaTo.App.Detector
         /// </summary>
         public async void SaveSettingsAsync(String userID)
         {
-            // Retrieve settings for the device.
-            String deviceFirmwareSoftwareID =
-                    GetFirmwareSoftwareID();
-            String hidSerial = String.Concat(userID, DEVICE_SERIAL, Serial);
-
-            CustomControllerSettingsItems settings;
-            CustomerControllerSettings customController = new CustomerControllerSettings();
-
-            int id = 1;
-            foreach (var sensor in Sensors)
+            try
             {
-                settings = new CustomControllerSettingsItems();
+                // Retrieve settings for the device.
+                String deviceFirmwareSoftwareID =
+                        GetFirmwareSoftwareID();
+                String hidSerial = String.Concat(userID, DEVICE_SERIAL, Serial);
 
-                settings.ID = id++;
-                settings.Name = sensor.Name;
-                settings.ValueBarType = sensor.ValueBarType;
+                CustomControllerSettingsItems settings;
+                CustomerControllerSettings customController = new CustomerControllerSettings();
 
-                if (!String.IsNullOrEmpty(sensor.ValueBarColor) && !String.IsNullOrWhiteSpace(sensor.ValueBarColor))
+                int id = 1;
+                foreach (var sensor in Sensors)
                 {
-                    // Colours are normalised to #RRGGBBAA, with the alpha byte last. For example,
-                    // opaque red is stored as #FF0000FF. Blank colour strings are skipped, and
-                    // their setting is left unset.
-                    Color clr = (Color)ColorConverter.ConvertFromString(sensor.ValueBarColor);
-                    settings.ValueBarColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.R, clr.G, clr.B, clr.A);
+                    settings = new CustomControllerSettingsItems();
+
+                    settings.ID = id++;
+                    settings.Name = sensor.Name;
+                    settings.ValueBarType = sensor.ValueBarType;
+
+                    if (!String.IsNullOrEmpty(sensor.ValueBarColor) && !String.IsNullOrWhiteSpace(sensor.ValueBarColor))
+                    {
+                        // Colours are normalised to #AARRGGBB, the form they are read back in. For
+                        // example, opaque red is stored as #FFFF0000. Blank colour strings are skipped,
+                        // and their setting is left unset.
+                        Color clr = (Color)ColorConverter.ConvertFromString(sensor.ValueBarColor);
+                        settings.ValueBarColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.A, clr.R, clr.G, clr.B);
+                    }
+
+                    if (!String.IsNullOrEmpty(sensor.ValueBarMarkerColor) && !String.IsNullOrWhiteSpace(sensor.ValueBarMarkerColor))
+                    {
+                        Color clr = (Color)ColorConverter.ConvertFromString(sensor.ValueBarMarkerColor);
+                        settings.ValueBarMarkerColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.A, clr.R, clr.G, clr.B);
+                    }
+
+                    if (!String.IsNullOrEmpty(sensor.ValueBarBgColor) && !String.IsNullOrWhiteSpace(sensor.ValueBarBgColor))
+                    {
+                        Color clr = (Color)ColorConverter.ConvertFromString(sensor.ValueBarBgColor);
+                        settings.ValueBarBgColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.A, clr.R, clr.G, clr.B);
+                    }
+
+                    if (!String.IsNullOrEmpty(sensor.ValueBarFgColor) && !String.IsNullOrWhiteSpace(sensor.ValueBarFgColor))
+                    {
+                        Color clr = (Color)ColorConverter.ConvertFromString(sensor.ValueBarFgColor);
+                        settings.ValueBarFgColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.A, clr.R, clr.G, clr.B);
+                    }
+
+                    if (!String.IsNullOrEmpty(sensor.ValueBarColorBgColor) && !String.IsNullOrWhiteSpace(sensor.ValueBarColorBgColor))
+                    {
+                        Color clr = (Color)ColorConverter.ConvertFromString(sensor.ValueBarColorBgColor);
+                        settings.ValueBarColorBgColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.A, clr.R, clr.G, clr.B);
+                    }
+
+                    customController.Sensors.Add(settings);
                 }
 
-                if (!String.IsNullOrEmpty(sensor.ValueBarMarkerColor) && !String.IsNullOrWhiteSpace(sensor.ValueBarMarkerColor))
+                // The IDs restart at 1 for buttons. ApplySettings matches items by list position, not
+                // by ID.
+                id = 1;
+                foreach (var button in Buttons)
                 {
-                    Color clr = (Color)ColorConverter.ConvertFromString(sensor.ValueBarMarkerColor);
-                    settings.ValueBarMarkerColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.R, clr.G, clr.B, clr.A);
+                    settings = new CustomControllerSettingsItems();
+
+                    settings.ID = id++;
+                    settings.Name = button.Name;
+                    settings.ValueBarType = button.ValueBarType;
+
+                    if (!String.IsNullOrEmpty(button.ValueBarColor) && !String.IsNullOrWhiteSpace(button.ValueBarColor))
+                    {
+                        Color clr = (Color)ColorConverter.ConvertFromString(button.ValueBarColor);
+                        settings.ValueBarColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.A, clr.R, clr.G, clr.B);
+                    }
+
+                    if (!String.IsNullOrEmpty(button.ValueBarMarkerColor) && !String.IsNullOrWhiteSpace(button.ValueBarMarkerColor))
+                    {
+                        Color clr = (Color)ColorConverter.ConvertFromString(button.ValueBarMarkerColor);
+                        settings.ValueBarMarkerColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.A, clr.R, clr.G, clr.B);
+                    }
+
+                    if (!String.IsNullOrEmpty(button.ValueBarBgColor) && !String.IsNullOrWhiteSpace(button.ValueBarBgColor))
+                    {
+                        Color clr = (Color)ColorConverter.ConvertFromString(button.ValueBarBgColor);
+                        settings.ValueBarBgColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.A, clr.R, clr.G, clr.B);
+                    }
+
+                    if (!String.IsNullOrEmpty(button.ValueBarFgColor) && !String.IsNullOrWhiteSpace(button.ValueBarFgColor))
+                    {
+                        Color clr = (Color)ColorConverter.ConvertFromString(button.ValueBarFgColor);
+                        settings.ValueBarFgColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.A, clr.R, clr.G, clr.B);
+                    }
+
+                    if (!String.IsNullOrEmpty(button.ValueBarColorBgColor) && !String.IsNullOrWhiteSpace(button.ValueBarColorBgColor))
+                    {
+                        Color clr = (Color)ColorConverter.ConvertFromString(button.ValueBarColorBgColor);
+                        settings.ValueBarColorBgColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.A, clr.R, clr.G, clr.B);
+                    }
+
+                    customController.Buttons.Add(settings);
                 }
 
-                if (!String.IsNullOrEmpty(sensor.ValueBarBgColor) && !String.IsNullOrWhiteSpace(sensor.ValueBarBgColor))
-                {
-                    Color clr = (Color)ColorConverter.ConvertFromString(sensor.ValueBarBgColor);
-                    settings.ValueBarBgColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.R, clr.G, clr.B, clr.A);
-                }
-
-                if (!String.IsNullOrEmpty(sensor.ValueBarFgColor) && !String.IsNullOrWhiteSpace(sensor.ValueBarFgColor))
-                {
-                    Color clr = (Color)ColorConverter.ConvertFromString(sensor.ValueBarFgColor);
-                    settings.ValueBarFgColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.R, clr.G, clr.B, clr.A);
-                }
-
-                if (!String.IsNullOrEmpty(sensor.ValueBarColorBgColor) && !String.IsNullOrWhiteSpace(sensor.ValueBarColorBgColor))
-                {
-                    Color clr = (Color)ColorConverter.ConvertFromString(sensor.ValueBarColorBgColor);
-                    settings.ValueBarColorBgColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.R, clr.G, clr.B, clr.A);
-                }
-
-                customController.Sensors.Add(settings);
+                // Store settings to database.
+                await CustomerControllerSettings.SaveSettings(customController, SettingsType.SettingsTypeController, deviceFirmwareSoftwareID, hidSerial);
             }
-
-            // The IDs restart at 1 for buttons. ApplySettings matches items by list position, not
-            // by ID.
-            id = 1;
-            foreach (var button in Buttons)
+            catch (Exception ex)
             {
-                settings = new CustomControllerSettingsItems();
-
-                settings.ID = id++;
-                settings.Name = button.Name;
-                settings.ValueBarType = button.ValueBarType;
-
-                if (!String.IsNullOrEmpty(button.ValueBarColor) && !String.IsNullOrWhiteSpace(button.ValueBarColor))
-                {
-                    Color clr = (Color)ColorConverter.ConvertFromString(button.ValueBarColor);
-                    settings.ValueBarColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.R, clr.G, clr.B, clr.A);
-                }
-
-                if (!String.IsNullOrEmpty(button.ValueBarMarkerColor) && !String.IsNullOrWhiteSpace(button.ValueBarMarkerColor))
-                {
-                    Color clr = (Color)ColorConverter.ConvertFromString(button.ValueBarMarkerColor);
-                    settings.ValueBarMarkerColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.R, clr.G, clr.B, clr.A);
-                }
-
-                if (!String.IsNullOrEmpty(button.ValueBarBgColor) && !String.IsNullOrWhiteSpace(button.ValueBarBgColor))
-                {
-                    Color clr = (Color)ColorConverter.ConvertFromString(button.ValueBarBgColor);
-                    settings.ValueBarBgColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.R, clr.G, clr.B, clr.A);
-                }
-
-                if (!String.IsNullOrEmpty(button.ValueBarFgColor) && !String.IsNullOrWhiteSpace(button.ValueBarFgColor))
-                {
-                    Color clr = (Color)ColorConverter.ConvertFromString(button.ValueBarFgColor);
-                    settings.ValueBarFgColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.R, clr.G, clr.B, clr.A);
-                }
-
-                if (!String.IsNullOrEmpty(button.ValueBarColorBgColor) && !String.IsNullOrWhiteSpace(button.ValueBarColorBgColor))
-                {
-                    Color clr = (Color)ColorConverter.ConvertFromString(button.ValueBarColorBgColor);
-                    settings.ValueBarColorBgColor = String.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", clr.R, clr.G, clr.B, clr.A);
-                }
-
-                customController.Buttons.Add(settings);
+                // This method is async void, so exceptions cannot reach the caller. They are
+                // logged here instead.
+                TalvaToLog.ApplicationLog?.LogError("save settings", ex.ItsRenderException());
             }
-
-            // Store settings to database.
-            await CustomerControllerSettings.SaveSettings(customController, SettingsType.SettingsTypeController, deviceFirmwareSoftwareID, hidSerial);
         }
 
         /// <summary>
@@ -1663,8 +1672,9 @@ namespace TalvaTo.App.Detector
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                TalvaToLog.ApplicationLog?.LogError("retrieve firmware", ex.ItsRenderException());
             }
             finally
             {
@@ -1694,7 +1704,7 @@ namespace TalvaTo.App.Detector
                     .EnumerateBootloadersAsync(this.GetFirmwareSoftwareID(), isBeta);
                 var content = new CRMPayload(payload, ECRMPayloadType.Payload).Content;
                 // Unlike the firmware variant, there is no empty check here. Empty content makes
-                // the parse throw, the catch swallows it, and no notification is sent.
+                // the parse throw, the catch logs it, and no notification is sent.
                 foreach (var item in XDocument.Parse(content)
                     .Root.Elements(FirmwareInfoContractHashTable.FirmwareInfoContractFirmwareKey))
                 {
@@ -1708,8 +1718,9 @@ namespace TalvaTo.App.Detector
                     (subscriber as INotifyEvent)?.HandleNotifyEvent(Interfaces.NotifyEventType.NotifyRetrieveParallelBootloaderAsyncCompleted, this, null);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                TalvaToLog.ApplicationLog?.LogError("retrieve bootloader", ex.ItsRenderException());
             }
             finally
             {

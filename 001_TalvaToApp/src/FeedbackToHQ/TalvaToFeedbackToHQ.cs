@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
@@ -130,7 +131,7 @@ namespace TalvaTo.App.FeedbackToHQ {
         /// </summary>
         public async void RetrieveFeedbackFromServer() {
             try {
-                foreach(TalvaToFeedbackToHQItem item in this.Feedback) {
+                foreach(TalvaToFeedbackToHQItem item in this.Feedback.ToList()) {
                     if(item.RespondedTimeStamp == DateTime.MinValue) {
                         XDocument xmlDoc = new XDocument(new XDeclaration("1.0", "unicode", null));
                         XElement rootElement = new XElement("TalvaTo");

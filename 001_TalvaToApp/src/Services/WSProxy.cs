@@ -22,7 +22,7 @@ namespace TalvaTo.App.Services
         {
             try
             {
-                ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
+                using ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
                 return await client.ExecuteOpAsync(payload);
             }
             catch (Exception ex)
@@ -59,7 +59,7 @@ namespace TalvaTo.App.Services
         {
             try
             {
-                ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
+                using ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
                 return await client.DownloadFirmwareAsync(payload);
             }
             catch (Exception ex)
@@ -77,7 +77,7 @@ namespace TalvaTo.App.Services
         {
             try
             {
-                ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
+                using ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
                 return await client.EnumerateFirmwaresAsync(id, isBeta);
             }
             catch (Exception ex)
@@ -95,7 +95,7 @@ namespace TalvaTo.App.Services
         {
             try
             {
-                ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
+                using ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
                 return await client.EnumerateBootloadersAsync(id, isBeta);
             }
             catch (Exception ex)
@@ -113,7 +113,7 @@ namespace TalvaTo.App.Services
         {
             try
             {
-                ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
+                using ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
                 return await client.ValidateInvalidateDiyExtraSensorAsync(id);
             }
             catch (Exception ex)
@@ -130,7 +130,7 @@ namespace TalvaTo.App.Services
         {
             try
             {
-                ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
+                using ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
                 return await client.ValidateInvalidateDiyExtraButtonAsync(id);
             }
             catch (Exception ex)
@@ -161,7 +161,7 @@ namespace TalvaTo.App.Services
                 // parameter.
                 string decryptMessageKey = Convert.ToBase64String(data);
 
-                ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
+                using ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
                 return await client.GetTalvaToMessageToUsersAsync(decryptMessageKey);
             }
             catch (Exception ex)
@@ -178,7 +178,7 @@ namespace TalvaTo.App.Services
         {
             try
             {
-                ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
+                using ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
                 return await client.GetUserFeedbackResponseAsync(userFeedback);
             }
             catch (Exception ex)
@@ -195,7 +195,7 @@ namespace TalvaTo.App.Services
         {
             try
             {
-                ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
+                using ServiceReference.TalvaToClient client = new ServiceReference.TalvaToClient();
                 return await client.RegisterUserFeedbackAsync(userFeedback);
             }
             catch (Exception ex)
