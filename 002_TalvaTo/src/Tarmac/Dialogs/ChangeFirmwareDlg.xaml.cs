@@ -169,60 +169,68 @@ namespace TalvaTo.Tarmac.Dialogs
         }
 
         /// <summary>
-        /// async void: exceptions from the service call or XML parsing are not caught here. A null
-        /// or empty response leaves the list empty without reporting an issue.
+        /// async void: exceptions from the service call or XML parsing are logged here and leave
+        /// the list empty. A null or empty response leaves the list empty without reporting an
+        /// issue.
         /// </summary>
         private async void RetrieveCompatibleFirmwares()
         {
-            StringPayload payload = new StringPayload(new TarmacOp()
+            try
             {
-                Action = TarmacOpAction.RetrieveFirmwares,
-                Argument1 = this.DeviceWrapper.Device.GetFirmwareSoftwareID(),
-                Argument2 = Code.Settings.TarmacAppSettings.Settings.EnableBetaSoftware.ToString()
-            }.ToString(), TalvaTo.App.Services.Payload.PayloadType.Clean);
-
-            // Only the first element of the response is used; it carries the XML list of firmware
-            // entries.
-            string[] res = await WSProxy.ExecuteAsync(payload.ToPayload(), new string[] { }, new string[] { });
-            if (res == null)
-            {
-                return;
-            }
-
-            if (res.Length == 0)
-            {
-                return;
-            }
-
-            StringPayload plOut = new StringPayload(res[0], TalvaTo.App.Services.Payload.PayloadType.Payload);
-
-            XDocument doc = XDocument.Parse(plOut.Content);
-      
-            // Each child element of the root becomes one list entry; the original result object is
-            // kept in Tag for the flash step.
-            doc.Root.Elements().ItsForEach(x =>
+                StringPayload payload = new StringPayload(new TarmacOp()
                 {
-                    DeviceFirmwareResult item = new DeviceFirmwareResult(x.ToString());
-                    ListViewItemFirmware listViewItemFirmware = new ListViewItemFirmware();
-                    // Example: a name of "TalvaTo Wheel Base" is shown as "Wheel Base".
-                    listViewItemFirmware.Name = item.Name.Replace("TalvaTo", "").Trim();
-                    listViewItemFirmware.Beta = item.IsBetaName;
-                    listViewItemFirmware.Version = $"v{item.VersionMajor}.{item.VersionMinor}";
+                    Action = TarmacOpAction.RetrieveFirmwares,
+                    Argument1 = this.DeviceWrapper.Device.GetFirmwareSoftwareID(),
+                    Argument2 = Code.Settings.TarmacAppSettings.Settings.EnableBetaSoftware.ToString()
+                }.ToString(), TalvaTo.App.Services.Payload.PayloadType.Clean);
 
-                    listViewItemFirmware.Upgrade = item.ExtraFileInformation;
+                // Only the first element of the response is used; it carries the XML list of firmware
+                // entries.
+                string[] res = await WSProxy.ExecuteAsync(payload.ToPayload(), new string[] { }, new string[] { });
+                if (res == null)
+                {
+                    return;
+                }
 
-                    listViewItemFirmware.Tag = item;
+                if (res.Length == 0)
+                {
+                    return;
+                }
 
-                    this.FirmwareItems.Add(listViewItemFirmware);
+                StringPayload plOut = new StringPayload(res[0], TalvaTo.App.Services.Payload.PayloadType.Payload);
+
+                XDocument doc = XDocument.Parse(plOut.Content);
+      
+                // Each child element of the root becomes one list entry; the original result object is
+                // kept in Tag for the flash step.
+                doc.Root.Elements().ItsForEach(x =>
+                    {
+                        DeviceFirmwareResult item = new DeviceFirmwareResult(x.ToString());
+                        ListViewItemFirmware listViewItemFirmware = new ListViewItemFirmware();
+                        // Example: a name of "TalvaTo Wheel Base" is shown as "Wheel Base".
+                        listViewItemFirmware.Name = item.Name.Replace("TalvaTo", "").Trim();
+                        listViewItemFirmware.Beta = item.IsBetaName;
+                        listViewItemFirmware.Version = $"v{item.VersionMajor}.{item.VersionMinor}";
+
+                        listViewItemFirmware.Upgrade = item.ExtraFileInformation;
+
+                        listViewItemFirmware.Tag = item;
+
+                        this.FirmwareItems.Add(listViewItemFirmware);
+                    });
+
+                // ItemsSource is assigned after all items are added, and on the UI thread because this
+                // continuation might not run there.
+                this.Dispatcher1.TryEnqueue(() =>
+                {
+                    this.listViewFirmwares.ItemsSource = this.FirmwareItems;
                 });
-
-            // ItemsSource is assigned after all items are added, and on the UI thread because this
-            // continuation might not run there.
-            this.Dispatcher1.TryEnqueue(() =>
-            {
-                this.listViewFirmwares.ItemsSource = this.FirmwareItems;
-            });
             
+            }
+            catch (Exception ex)
+            {
+                TalvaToLog.ApplicationLog?.LogError("ChangeFirmwareDlgWindow.RetrieveCompatibleFirmwares", ex.ItsRenderException());
+            }
         }
 
         /// <summary>
@@ -335,9 +343,8 @@ namespace TalvaTo.Tarmac.Dialogs
                     UseShellExecute = false,
                 };
 
-                // Blocks until the script exits; its exit code is not checked, so a failed flash
-                // is not reported.
-                Process.Start(info).WaitForExit();
+                // Blocks until the script exits; a non-zero exit code is reported as an issue.
+                this.RunUploader(info);
             }
             finally
             {
@@ -352,6 +359,24 @@ namespace TalvaTo.Tarmac.Dialogs
 
                     File.WriteAllBytes(fw_file, fwData);
                     File.Delete(fw_file);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs an uploader script and waits for it to exit; a non-zero exit code, such as a
+        /// device that did not accept the image, is recorded as an issue.
+        /// </summary>
+        private void RunUploader(ProcessStartInfo info)
+        {
+            using (Process process = Process.Start(info))
+            {
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    this.RanWithIssues = true;
+                    this.IssueType = TarmacMessageType.Error;
+                    this.IssueMessage = $"The uploader exited with code {process.ExitCode}.";
                 }
             }
         }
@@ -418,7 +443,7 @@ namespace TalvaTo.Tarmac.Dialogs
                     UseShellExecute = false,
                 };
 
-                Process.Start(info).WaitForExit();
+                this.RunUploader(info);
             }
             finally
             {
@@ -486,7 +511,7 @@ namespace TalvaTo.Tarmac.Dialogs
                     UseShellExecute = false,
                 };
 
-                Process.Start(info).WaitForExit();
+                this.RunUploader(info);
             }
             finally
             {

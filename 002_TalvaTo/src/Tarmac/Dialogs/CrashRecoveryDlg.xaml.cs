@@ -53,49 +53,57 @@ public sealed partial class CrashRecoveryDlg : ContentDialog
 
     /// <summary>
     /// This is async void and is called from the constructor without awaiting, so the filter items
-    /// arrive after the dialog is already built. Exceptions from parsing are not caught here.
+    /// arrive after the dialog is already built. Exceptions from parsing are logged here and leave
+    /// only the "All" entry.
     /// </summary>
     internal async void RetrieveFirmwareFilterItems()
     {
-        comboBoxFilter.Items.Add(new CrashRecoveryFilterItem() { Name = "All" });
-
-        StringPayload spRequest = new StringPayload(new TarmacOp()
+        try
         {
-            Action = TarmacOpAction.RetrieveAllAvailableFirmwares,
-            Argument1 = TarmacAppSettings.Settings.EnableBetaSoftware.ToString(),
-        }.ToString(), PayloadType.Clean);
-        string[] returnPayload = await WSProxy.ExecuteAsync(spRequest.ToPayload(), new string[] { }, new string[] { });
+            comboBoxFilter.Items.Add(new CrashRecoveryFilterItem() { Name = "All" });
 
-        // When the service returns nothing, only the "All" entry exists and nothing is selected,
-        // so the firmware list stays empty.
-        if (returnPayload == null || returnPayload.Length == 0)
-        {
-            return;
+            StringPayload spRequest = new StringPayload(new TarmacOp()
+            {
+                Action = TarmacOpAction.RetrieveAllAvailableFirmwares,
+                Argument1 = TarmacAppSettings.Settings.EnableBetaSoftware.ToString(),
+            }.ToString(), PayloadType.Clean);
+            string[] returnPayload = await WSProxy.ExecuteAsync(spRequest.ToPayload(), new string[] { }, new string[] { });
+
+            // When the service returns nothing, only the "All" entry exists and nothing is selected,
+            // so the firmware list stays empty.
+            if (returnPayload == null || returnPayload.Length == 0)
+            {
+                return;
+            }
+
+            StringPayload payload = new StringPayload(returnPayload[0], PayloadType.Payload);
+            XDocument xdoc = XDocument.Parse(payload.Content);
+
+            AllFirmwares.Clear();
+
+            xdoc.Root.Elements().ItsForEach(x =>
+            {
+                DeviceFirmwareResult fw = new DeviceFirmwareResult(x.ToString());
+                AllFirmwares.Add(fw);
+            });
+
+            AllFirmwares.DistinctBy(fw => fw.Name).ToList().ItsForEach(fw =>
+            {
+                // One filter entry is added per distinct Name, and Tag keeps the first firmware of
+                // that name. The filter then matches on Name, so all versions sharing that name are
+                // listed.
+                comboBoxFilter.Items.Add(new CrashRecoveryFilterItem() { Name = fw.Name.Replace("TalvaTo", "").Trim(), Description = fw.Description, Tag = fw });
+
+            });
+
+            // Selecting "All" raises SelectionChanged, which fills the list. It is set only after
+            // AllFirmwares is loaded, so the list is never built from an empty set.
+            comboBoxFilter.SelectedIndex = 0;
         }
-
-        StringPayload payload = new StringPayload(returnPayload[0], PayloadType.Payload);
-        XDocument xdoc = XDocument.Parse(payload.Content);
-
-        AllFirmwares.Clear();
-
-        xdoc.Root.Elements().ItsForEach(x =>
+        catch (Exception ex)
         {
-            DeviceFirmwareResult fw = new DeviceFirmwareResult(x.ToString());
-            AllFirmwares.Add(fw);
-        });
-
-        AllFirmwares.DistinctBy(fw => fw.Name).ToList().ItsForEach(fw =>
-        {
-            // One filter entry is added per distinct Name, and Tag keeps the first firmware of
-            // that name. The filter then matches on Name, so all versions sharing that name are
-            // listed.
-            comboBoxFilter.Items.Add(new CrashRecoveryFilterItem() { Name = fw.Name.Replace("TalvaTo", "").Trim(), Description = fw.Description, Tag = fw });
-
-        });
-
-        // Selecting "All" raises SelectionChanged, which fills the list. It is set only after
-        // AllFirmwares is loaded, so the list is never built from an empty set.
-        comboBoxFilter.SelectedIndex = 0;
+            TalvaToLog.ApplicationLog?.LogError("[CrashRecoveryDlg].RetrieveFirmwareFilterItems", ex.ItsRenderException());
+        }
     }
 
     internal void RetrieveComPorts()
@@ -371,6 +379,24 @@ public sealed partial class CrashRecoveryDlg : ContentDialog
         }
     }
 
+    /// <summary>
+    /// Runs an uploader script and waits for it to exit; a non-zero exit code, such as a device
+    /// that did not accept the image, is recorded as an issue.
+    /// </summary>
+    private void RunUploader(ProcessStartInfo info)
+    {
+        using (Process process = Process.Start(info))
+        {
+            process.WaitForExit();
+            if (process.ExitCode != 0)
+            {
+                RanWithIssues = true;
+                IssueType = TarmacMessageType.Error;
+                IssueMessage = $"The uploader exited with code {process.ExitCode}.";
+            }
+        }
+    }
+
     private void OnUpdateDfuUtil(DeviceFirmwareResult firmwareResult, byte[] fwData, bool secureCrashRecovery, TalvaToComPortData com)
     {
         // write firmware into firmwareFile
@@ -414,7 +440,7 @@ public sealed partial class CrashRecoveryDlg : ContentDialog
             string args = $"\"{firmwareFile}\"";
 
             //wait for exit so we can decrypt...
-            Process.Start(new ProcessStartInfo()
+            RunUploader(new ProcessStartInfo()
             {
                 WorkingDirectory = Path.GetDirectoryName(progFile),
                 Arguments = args,
@@ -423,7 +449,7 @@ public sealed partial class CrashRecoveryDlg : ContentDialog
                 Verb = "Open",
                 UseShellExecute = false
 
-            }).WaitForExit();
+            });
         }
         finally
         {
@@ -496,7 +522,7 @@ public sealed partial class CrashRecoveryDlg : ContentDialog
             string args = com.ComPort + " \"" + firmwareFile + "\"";
 
             //wait for exit so we can decrypt...
-            Process.Start(new ProcessStartInfo()
+            RunUploader(new ProcessStartInfo()
             {
                 WorkingDirectory = Path.GetDirectoryName(progFile),
                 Arguments = args,
@@ -505,7 +531,7 @@ public sealed partial class CrashRecoveryDlg : ContentDialog
                 Verb = "Open",
                 UseShellExecute = false
 
-            }).WaitForExit();
+            });
         }
         finally
         {
@@ -566,7 +592,7 @@ public sealed partial class CrashRecoveryDlg : ContentDialog
             string args = com.ComPort + " \"" + firmwareFile + "\"";
 
             //wait for exit so we can decrypt...
-            Process.Start(new ProcessStartInfo()
+            RunUploader(new ProcessStartInfo()
             {
                 WorkingDirectory = Path.GetDirectoryName(progFile),
                 Arguments = args,
@@ -575,7 +601,7 @@ public sealed partial class CrashRecoveryDlg : ContentDialog
                 Verb = "Open",
                 UseShellExecute = false
 
-            }).WaitForExit();
+            });
         }
         finally
         {

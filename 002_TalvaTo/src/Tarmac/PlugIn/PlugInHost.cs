@@ -355,9 +355,10 @@ internal class PlugInHost : ITarmacHostInterface
     public int GetSensorCurrentValue(int controllerIndex, int sensorIndex)
     {
         int returnValue = 0;
+        IntPtr handle = IntPtr.Zero;
         try
         {
-            IntPtr handle = TalvaToHID.OpenDeviceObject(ViewModel.Devices[controllerIndex].Device.DevicePath);
+            handle = TalvaToHID.OpenDeviceObject(ViewModel.Devices[controllerIndex].Device.DevicePath);
             // A zero handle means the device could not be opened; 0 is returned, which is
             // indistinguishable from a real reading of 0.
             if (handle == IntPtr.Zero)
@@ -416,6 +417,11 @@ internal class PlugInHost : ITarmacHostInterface
         catch (Exception err)
         {
             TalvaToLog.ApplicationLog?.LogError($"[PlugInHost].GetSensorCurrentValue.", err.ItsRenderExceptionShort());
+        }
+        finally
+        {
+            if (handle != IntPtr.Zero)
+                HIDInterop.CloseHandle(handle);
         }
 
         return returnValue;
@@ -749,9 +755,10 @@ internal class PlugInHost : ITarmacHostInterface
     public int GetSensorType(int controllerIndex, int sensorIndex)
     {
         byte returnValue = 0x00;
+        IntPtr handle = IntPtr.Zero;
         try
         {
-            IntPtr handle = TalvaToHID.OpenDeviceObject(ViewModel.Devices[controllerIndex].Device.DevicePath);
+            handle = TalvaToHID.OpenDeviceObject(ViewModel.Devices[controllerIndex].Device.DevicePath);
             if (handle == IntPtr.Zero)
                 return 0;
 
@@ -802,6 +809,11 @@ internal class PlugInHost : ITarmacHostInterface
         catch (Exception err)
         {
             TalvaToLog.ApplicationLog?.LogError($"[PlugInHost].GetSensorType.", err.ItsRenderExceptionShort());
+        }
+        finally
+        {
+            if (handle != IntPtr.Zero)
+                HIDInterop.CloseHandle(handle);
         }
 
         return returnValue;
