@@ -208,9 +208,10 @@ namespace PlugIn.TalvaTo.Tarmac.CustomizeUI.PlugIn
         {
             CustomizeUIDlg customizeUIDlg = new(this, controllerIndex, PlugInPath);
             customizeUIDlg.XamlRoot = xamlRoot as Microsoft.UI.Xaml.XamlRoot;
-            customizeUIDlg.ShowAsync().GetResults();
-            // Result is read from the dialog after ShowAsync returns and reports how the user
-            // closed it.
+            // ShowAsync opens the dialog and returns at once: the host calls this on the UI thread,
+            // which cannot wait for the dialog to close. Result is a successful Ok that the dialog
+            // never changes, so it is the same now as after the user closes it.
+            _ = customizeUIDlg.ShowAsync();
             return customizeUIDlg.Result;
         }
 
