@@ -83,7 +83,14 @@ namespace TalvaTo.Tarmac.PlugIn.HIDD
             Task.Run(
                 () =>
                 {
-                    PerformUpdateProc(manufacturer, model, serial, doReset);
+                    try
+                    {
+                        PerformUpdateProc(manufacturer, model, serial, doReset);
+                    }
+                    catch (Exception ex)
+                    {
+                        Result = new TarmacDialogResult() { Success = false, ResultType = TarmacDialogResultType.Error, Message = ex.Message };
+                    }
                     // Cleared before Hide is queued, because the Closing handler would otherwise
                     // cancel this close.
                     WeAreUpdating = false;

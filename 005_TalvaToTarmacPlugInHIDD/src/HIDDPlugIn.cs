@@ -168,12 +168,12 @@ namespace TalvaTo.Tarmac.PlugIn.HIDD
 
             var dlg = new HiddDlg(this, controllerIndex);
             dlg.XamlRoot = xamlRoot as XamlRoot;
-            // GetResults is called straight after ShowAsync, without waiting for the dialog to
-            // close.
-            dlg.ShowAsync().GetResults();
+            // ShowAsync opens the dialog and returns at once: the host calls this on the UI thread,
+            // which cannot wait for the dialog to close.
+            _ = dlg.ShowAsync();
 
 
-            // Stays Nop with Success true unless Set ran the host update.
+            // Nop with Success true: Set has not run the host update yet.
             return dlg.Result;
         }
 
