@@ -228,6 +228,9 @@ public class StatisticsPlugIn : ITarmacPlugInInterface
 		int sensorMax = this.HostInterface.GetSensorCalibrationMaxValue (controllerIndex, sensorIndex);
 
 		double calibrateRange = (double)(sensorMax - sensorMin);
+		// An empty or inverted span, as before calibration, has no resolution to show.
+		if (calibrateRange <= 0)
+			return 0;
 
 		return Math.Log (calibrateRange) / Math.Log (2);
 	}
