@@ -110,8 +110,8 @@ namespace TalvaTo.Tarmac.PlugIn.HIDD
 
         private void PerformUpdateProc(string manufacturer, string model, string serial, bool doReset)
         {
-            // The host's result replaces the default Nop result, so the caller sees the update's
-            // outcome.
+            // The host's result replaces the default Nop result. ShowSettingsDialog has returned
+            // before Set is pressed, so the outcome stays with the dialog.
             Result = PlugIn.HostInterface.SetHIDDescriptors(ControllerIndex, manufacturer, model, serial);
 
             if (Result.Success)
