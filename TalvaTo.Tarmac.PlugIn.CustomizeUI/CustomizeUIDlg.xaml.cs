@@ -17,20 +17,20 @@ namespace TalvaTo.Tarmac.PlugIn.CustomizeUI
     /// <summary>
     /// CustomizeUIDlg.
     /// </summary>
-    public sealed partial class CustomizeUIDlg : global::Microsoft.UI.Xaml.Controls.ContentDialog
+    public sealed partial class CustomizeUIDlg : ContentDialog
     {
-        internal global::PlugIn.TalvaTo.Tarmac.CustomizeUI.PlugIn.CustomizeUIPlugIn PlugIn { get; private set; }
+        internal CustomizeUIPlugIn PlugIn { get; private set; }
         internal int ControllerIndex { get; private set; }
         /// <summary>
         /// Result starts as a successful Ok and is never changed in this class, so Cancel also
         /// reports Ok.
         /// </summary>
-        public global::TalvaTo.Tarmac.PlugIns.TarmacDialogResult Result { get; private set; } = new PlugIns.TarmacDialogResult { Success = true, ResultType = PlugIns.TarmacDialogResultType.Ok, Message = string.Empty };
+        public PlugIns.TarmacDialogResult Result { get; private set; } = new PlugIns.TarmacDialogResult { Success = true, ResultType = PlugIns.TarmacDialogResultType.Ok, Message = string.Empty };
         internal bool WeAreUpdating { get; private set; }
         internal string PlugInPath { get; private set; } = string.Empty;
         internal Microsoft.UI.Dispatching.DispatcherQueue Dispatcher1 { get; private set; }
 
-        public CustomizeUIDlg(global::PlugIn.TalvaTo.Tarmac.CustomizeUI.PlugIn.CustomizeUIPlugIn plugIn, int controllerIndex, string plugInPath)
+        public CustomizeUIDlg(CustomizeUIPlugIn plugIn, int controllerIndex, string plugInPath)
         {
             PlugIn = plugIn;
             PlugInPath = plugInPath;
@@ -39,8 +39,8 @@ namespace TalvaTo.Tarmac.PlugIn.CustomizeUI
             // that builds the dialog; later work can post back to that thread through it.
             Dispatcher1 = Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread();
             this.InitializeComponent();
-            PrimaryButtonClick += HiddDlg_PrimaryButtonClick;
-            Closing += HiddDlg_Closing;
+            PrimaryButtonClick += CustomizeUIDlg_PrimaryButtonClick;
+            Closing += CustomizeUIDlg_Closing;
 
             // The pickers start from the colours the host currently shows, not from the saved
             // file, so Cancel leaves both host and file unchanged.
@@ -61,7 +61,7 @@ namespace TalvaTo.Tarmac.PlugIn.CustomizeUI
         /// triggered it. Nothing in this file sets it, so it stays false here and closing always
         /// proceeds.
         /// </summary>
-        private void HiddDlg_Closing(ContentDialog sender, ContentDialogClosingEventArgs args)
+        private void CustomizeUIDlg_Closing(ContentDialog sender, ContentDialogClosingEventArgs args)
         {
             if(this.WeAreUpdating == true)
             {
@@ -74,7 +74,7 @@ namespace TalvaTo.Tarmac.PlugIn.CustomizeUI
         /// colours even if saving fails. Both steps read the same picker values, so host and file
         /// stay in step.
         /// </summary>
-        private void HiddDlg_PrimaryButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
+        private void CustomizeUIDlg_PrimaryButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
         {
             // Apply the settings
             PlugIn.HostInterface.SetHeaderBgColor(ColorPickerHeaderBg.Color);
@@ -92,7 +92,7 @@ namespace TalvaTo.Tarmac.PlugIn.CustomizeUI
             PlugIn.HostInterface.FinishedUpdatingColors();
             
             // Save the settings
-            var UISettings = new UISettings
+            var uiSettings = new UISettings
             {
                 HeaderBgColor = ColorPickerHeaderBg.Color,
                 HeaderTextColor = ColorPickerHeaderText.Color,
@@ -108,7 +108,7 @@ namespace TalvaTo.Tarmac.PlugIn.CustomizeUI
 
             // Saving goes to the plug-in folder passed in at construction; an exception here
             // escapes the click handler.
-            UISettings.SaveSettings(PlugInPath);
+            uiSettings.SaveSettings(PlugInPath);
         }
 
         private void SetDefaultColorHeaderBg_Click(object sender, RoutedEventArgs e)

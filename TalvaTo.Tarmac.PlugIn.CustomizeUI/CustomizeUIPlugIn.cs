@@ -16,11 +16,10 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Animation;
 
-namespace PlugIn.TalvaTo.Tarmac.CustomizeUI.PlugIn
+namespace TalvaTo.Tarmac.PlugIn.CustomizeUI
 {
-    using global::TalvaTo.Tarmac.CustomizeUI.PlugIn;
-    using global::TalvaTo.Tarmac.PlugIn.CustomizeUI;
-    using global::TalvaTo.Tarmac.PlugIns;
+    using TalvaTo.Tarmac.CustomizeUI.PlugIn;
+    using TalvaTo.Tarmac.PlugIns;
     using System;
 
     /// <summary>
@@ -157,7 +156,6 @@ namespace PlugIn.TalvaTo.Tarmac.CustomizeUI.PlugIn
             IsPlugInAuthorized = ValidatePlugInIsAuthorized();
 
             TarmacPlugInAbility lResult = new() { Name = this.Name };
-            lResult.Name = this.Name;
             lResult.StatusBar = false;
             lResult.SensorActionMenu = false;
             lResult.ShowSensorExtraTextLines = false;
@@ -395,12 +393,12 @@ namespace TalvaTo.Tarmac.CustomizeUI.PlugIn
                 lRoot.Add(lFrameColor);
 
                 // Written last. Loading treats this element as optional.
-                XElement lSelectectedBgColor = new XElement("SelectedBgColor");
-                lSelectectedBgColor.Add(new XAttribute("A", this.SelectedBgColor.A));
-                lSelectectedBgColor.Add(new XAttribute("R", this.SelectedBgColor.R));
-                lSelectectedBgColor.Add(new XAttribute("G", this.SelectedBgColor.G));
-                lSelectectedBgColor.Add(new XAttribute("B", this.SelectedBgColor.B));
-                lRoot.Add(lSelectectedBgColor);
+                XElement lSelectedBgColor = new XElement("SelectedBgColor");
+                lSelectedBgColor.Add(new XAttribute("A", this.SelectedBgColor.A));
+                lSelectedBgColor.Add(new XAttribute("R", this.SelectedBgColor.R));
+                lSelectedBgColor.Add(new XAttribute("G", this.SelectedBgColor.G));
+                lSelectedBgColor.Add(new XAttribute("B", this.SelectedBgColor.B));
+                lRoot.Add(lSelectedBgColor);
 
                 string lFilePath = Path.Combine(plugInPath, FileName);
                 // The whole file is replaced on each save. Exceptions are caught here, and the
