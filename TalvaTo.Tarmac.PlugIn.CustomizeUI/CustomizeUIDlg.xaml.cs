@@ -28,7 +28,7 @@ namespace TalvaTo.Tarmac.PlugIn.CustomizeUI
         public PlugIns.TarmacDialogResult Result { get; private set; } = new PlugIns.TarmacDialogResult { Success = true, ResultType = PlugIns.TarmacDialogResultType.Ok, Message = string.Empty };
         internal bool WeAreUpdating { get; private set; }
         internal string PlugInPath { get; private set; } = string.Empty;
-        internal Microsoft.UI.Dispatching.DispatcherQueue Dispatcher1 { get; private set; }
+        internal Microsoft.UI.Dispatching.DispatcherQueue UIDispatcherQueue { get; private set; }
 
         public CustomizeUIDlg(CustomizeUIPlugIn plugIn, int controllerIndex, string plugInPath)
         {
@@ -37,7 +37,7 @@ namespace TalvaTo.Tarmac.PlugIn.CustomizeUI
             ControllerIndex = controllerIndex;
             // The dispatcher is captured here, before any await, so it belongs to the UI thread
             // that builds the dialog; later work can post back to that thread through it.
-            Dispatcher1 = Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread();
+            UIDispatcherQueue = Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread();
             this.InitializeComponent();
             PrimaryButtonClick += CustomizeUIDlg_PrimaryButtonClick;
             Closing += CustomizeUIDlg_Closing;

@@ -17,7 +17,7 @@ namespace TalvaTo.Tarmac.PlugIn.HIDD
         internal int ControllerIndex { get; private set; }
         internal bool WeAreUpdating { get; private set; } = false;
 
-        internal DispatcherQueue Dispatcher1 { get; private set; }
+        internal DispatcherQueue UIDispatcherQueue { get; private set; }
 
         public TarmacDialogResult Result { get; private set; } = new TarmacDialogResult() {
             Success = true,
@@ -30,7 +30,7 @@ namespace TalvaTo.Tarmac.PlugIn.HIDD
             PlugIn = plugIn;
             ControllerIndex = controllerIndex;
 
-            Dispatcher1 = DispatcherQueue.GetForCurrentThread();
+            UIDispatcherQueue = DispatcherQueue.GetForCurrentThread();
 
             InitializeComponent();
 
@@ -96,7 +96,7 @@ namespace TalvaTo.Tarmac.PlugIn.HIDD
                     WeAreUpdating = false;
                     // Hide has to run on the UI thread, so it goes through the queue captured in
                     // the constructor.
-                    Dispatcher1.TryEnqueue(
+                    UIDispatcherQueue.TryEnqueue(
                         () =>
                         {
                             Hide();

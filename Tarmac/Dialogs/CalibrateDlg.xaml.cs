@@ -13,7 +13,7 @@ namespace TalvaTo.Tarmac.Dialogs
     public sealed partial class CalibrateDlg : ContentDialog
     {
         internal DeviceSensorWrapper SensorWrapper { get; set; }
-        internal DispatcherQueue Dispatcher1 { get; private set; }
+        internal DispatcherQueue UIDispatcherQueue { get; private set; }
         internal bool WeAreCalibrating { get; private set; }
         internal bool WeAreExitingDialog { get; private set; }
         /// <summary>
@@ -39,7 +39,7 @@ namespace TalvaTo.Tarmac.Dialogs
 
             // Must be taken on the UI thread so the background loop and the workers can marshal UI
             // updates back to it.
-            Dispatcher1 = DispatcherQueue.GetForCurrentThread();
+            UIDispatcherQueue = DispatcherQueue.GetForCurrentThread();
             // Polls every 100 ms until the exit flag is set. While a timed calibration runs, each
             // tick takes 100 ms off its countdown. For example, 46000 minus 10 ticks is 45000, and
             // integer division shows 45 seconds.
@@ -49,7 +49,7 @@ namespace TalvaTo.Tarmac.Dialogs
                 int time5 = 6000;
                 do
                 {
-                    this.Dispatcher1.TryEnqueue(() =>
+                    this.UIDispatcherQueue.TryEnqueue(() =>
                     {
                         if (WeAreCalibrating)
                         {
@@ -178,7 +178,7 @@ namespace TalvaTo.Tarmac.Dialogs
             }
             finally
             {
-                this.Dispatcher1.TryEnqueue(() => 
+                this.UIDispatcherQueue.TryEnqueue(() => 
                 {
                     WeAreCalibrating = false;
                     WeAreExitingDialog = true;
@@ -199,7 +199,7 @@ namespace TalvaTo.Tarmac.Dialogs
             }
             finally
             {
-                this.Dispatcher1.TryEnqueue(() =>
+                this.UIDispatcherQueue.TryEnqueue(() =>
                 {
                     WeAreCalibrating = false;
                     WeAreExitingDialog = true;
@@ -219,7 +219,7 @@ namespace TalvaTo.Tarmac.Dialogs
             }
             finally
             {
-                this.Dispatcher1.TryEnqueue(() =>
+                this.UIDispatcherQueue.TryEnqueue(() =>
                 {
                     WeAreCalibrating = false;
                     WeAreExitingDialog = true;

@@ -29,7 +29,7 @@ using TalvaTo.App.Log;
 
 namespace TalvaTo.Tarmac.Dialogs
 {
-    public sealed partial class ChangeFirmwareDlg: global::Microsoft.UI.Xaml.Controls.ContentDialog
+    public sealed partial class ChangeFirmwareDlg : ContentDialog
     {
         /// <summary>
         /// Device whose firmware is replaced; set once by the constructor and read by the
@@ -41,7 +41,7 @@ namespace TalvaTo.Tarmac.Dialogs
         /// Captured on the UI thread in the constructor so background work can marshal control
         /// updates back to it.
         /// </summary>
-        internal DispatcherQueue Dispatcher1 { get; private set; }
+        internal DispatcherQueue UIDispatcherQueue { get; private set; }
 
         internal ObservableCollection<ListViewItemFirmware> FirmwareItems { get; } = new ObservableCollection<ListViewItemFirmware>();
 
@@ -74,7 +74,7 @@ namespace TalvaTo.Tarmac.Dialogs
             this.textBlockTitle.Text = "Change Firmware: " + deviceWrapper.Device.ProductName;
 
             // Must run on the UI thread; later TryEnqueue calls depend on this queue.
-            this.Dispatcher1 = DispatcherQueue.GetForCurrentThread();
+            this.UIDispatcherQueue = DispatcherQueue.GetForCurrentThread();
 
             this.RetrieveCompatibleFirmwares();
 
@@ -152,7 +152,7 @@ namespace TalvaTo.Tarmac.Dialogs
 
                 // UI state can only be restored on the dispatcher thread; Hide runs whether the
                 // update succeeded or not.
-                this.Dispatcher1.TryEnqueue(() =>
+                this.UIDispatcherQueue.TryEnqueue(() =>
                 {
                     this.progressChangeFirmware.IsEnabled = false;
                     this.progressChangeFirmware.Visibility = Visibility.Collapsed;
@@ -221,7 +221,7 @@ namespace TalvaTo.Tarmac.Dialogs
 
                 // ItemsSource is assigned after all items are added, and on the UI thread because this
                 // continuation might not run there.
-                this.Dispatcher1.TryEnqueue(() =>
+                this.UIDispatcherQueue.TryEnqueue(() =>
                 {
                     this.listViewFirmwares.ItemsSource = this.FirmwareItems;
                 });
@@ -392,7 +392,7 @@ namespace TalvaTo.Tarmac.Dialogs
             {
                 #region Cmd
 
-                string appDataDir = Path.Combine(TarmacDirectories.ApplicationDataDirectory);
+                string appDataDir = TarmacDirectories.ApplicationDataDirectory;
                 string cmd_norm = Path.Combine(appDataDir, "upx-bin.bat");
 
                 if (firmwareResult.ID.Contains("samd51-NG"))
@@ -470,7 +470,7 @@ namespace TalvaTo.Tarmac.Dialogs
             {
                 #region Cmd
 
-                string appDataDir = Path.Combine(TarmacDirectories.ApplicationDataDirectory);
+                string appDataDir = TarmacDirectories.ApplicationDataDirectory;
                 string cmd_norm = Path.Combine(appDataDir, "up-bin.bat");
 
                 string cmdLine = com.ComPort + " \"" + fw_file + "\"";

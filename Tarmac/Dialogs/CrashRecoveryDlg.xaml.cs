@@ -34,7 +34,7 @@ public sealed partial class CrashRecoveryDlg : ContentDialog
     internal DeviceWrapper DeviceWrapper { get; set; }
     internal ObservableCollection<CrashRecoveryFirmwareItem> RecoveryFirmwareItems { get; } = new();
 
-    internal DispatcherQueue Dispatcher1 { get; private set; }
+    internal DispatcherQueue UIDispatcherQueue { get; private set; }
 
     internal bool RanWithIssues { get; private set; }
     internal TarmacMessageType IssueType { get; private set; }
@@ -44,11 +44,11 @@ public sealed partial class CrashRecoveryDlg : ContentDialog
     internal CrashRecoveryDlg()
     {
         InitializeComponent();
-        Dispatcher1 = DispatcherQueue.GetForCurrentThread();
+        UIDispatcherQueue = DispatcherQueue.GetForCurrentThread();
         RetrieveComPorts();
         RetrieveFirmwareFilterItems();
 
-        CloseButtonClick += ChangeFirmwareDlg_CloseButtonClick;
+        CloseButtonClick += CrashRecoveryDlg_CloseButtonClick;
     }
 
     /// <summary>
@@ -108,14 +108,14 @@ public sealed partial class CrashRecoveryDlg : ContentDialog
 
     internal void RetrieveComPorts()
     {
-        var c = comboBoxComPort.Items;
-        c.Add(new ComboBoxItem() { Content = "Autodetect", Tag = 0 });
+        var items = comboBoxComPort.Items;
+        items.Add(new ComboBoxItem() { Content = "Autodetect", Tag = 0 });
 
         try
         {
-            using (RegistryKey Key = Registry.LocalMachine.OpenSubKey("HARDWARE\\DEVICEMAP\\SERIALCOMM"))
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey("HARDWARE\\DEVICEMAP\\SERIALCOMM"))
             {
-                if (Key == null)
+                if (key == null)
                 {
                     TalvaToLog.ApplicationLog?.LogOther("[CrashRecoveryDlg].RetrieveComPorts", "HARDWARE\\DEVICEMAP\\SERIALCOMM was null.");
                     return;
@@ -123,35 +123,35 @@ public sealed partial class CrashRecoveryDlg : ContentDialog
 
                 // Value names are sorted so the ports keep a stable order. Two names can map to
                 // the same port, so duplicates are removed by port value below.
-                var valueNames = Key.GetValueNames().ToList().OrderBy(s => s);
+                var valueNames = key.GetValueNames().ToList().OrderBy(s => s);
                 var ports = valueNames.Distinct();
                 int i = 1;
 
-                List<object> o = new List<object>();
+                List<object> addedPorts = new List<object>();
 
                 foreach (var item in ports)
                 {
-                    var port = Key.GetValue(item);
+                    var port = key.GetValue(item);
 
-                    if (o.Contains(port))
+                    if (addedPorts.Contains(port))
                     {
                         continue;
                     }
 
-                    o.Add(port);
+                    addedPorts.Add(port);
 
                     // Tags start at 1 because 0 is reserved for "Autodetect".
-                    c.Add(new ComboBoxItem() { Content = $"{port}", Tag = i++ });
+                    items.Add(new ComboBoxItem() { Content = $"{port}", Tag = i++ });
                 }
             }
         }
-        catch (Exception r)
+        catch (Exception ex)
         {
-            TalvaToLog.ApplicationLog?.LogError("[CrashRecoveryDlg].RetrieveComPorts", r.ItsRenderException());
+            TalvaToLog.ApplicationLog?.LogError("[CrashRecoveryDlg].RetrieveComPorts", ex.ItsRenderException());
         }
     }
 
-    private void ChangeFirmwareDlg_CloseButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
+    private void CrashRecoveryDlg_CloseButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
     {
         // Blocks closing while recovery is running, so the background work can still update
         // controls that are alive.
@@ -228,9 +228,9 @@ public sealed partial class CrashRecoveryDlg : ContentDialog
             // closes.
             PerformCrashRecovery(firmwareResult, secureCrashRecovery, comData);
 
-            // UI controls may only be touched on the thread that created them. Dispatcher1 was
+            // UI controls may only be touched on the thread that created them. UIDispatcherQueue was
             // captured in the constructor for this reason.
-            Dispatcher1.TryEnqueue(() =>
+            UIDispatcherQueue.TryEnqueue(() =>
             {
                 //change UI into "not working"
                 comboBoxComPort.IsEnabled = true;

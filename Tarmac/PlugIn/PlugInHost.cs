@@ -364,26 +364,23 @@ internal class PlugInHost : ITarmacHostInterface
             if (handle == IntPtr.Zero)
                 return 0;
 
-            Reports.GetRuntimeInformationUsageValuesReport get;
+            Reports.GetRuntimeInformationUsageValuesReport usageReport;
 
-            get.ReportID = 65;
-            byte[] Buffer = new byte[64];
+            byte[] buffer = new byte[64];
             // The first byte of the buffer selects which input report HidD_GetInputReport fetches.
-            // The assignment to get.ReportID above has no effect on the request, because get is
-            // overwritten from the buffer after the read.
-            Buffer[0] = 65;
+            buffer[0] = TalvaToHID.REPORT_ID_USAGE_VALUES;
 
-            if (!HIDInterop.HidD_GetInputReport(handle, Buffer, Buffer.Length))
+            if (!HIDInterop.HidD_GetInputReport(handle, buffer, buffer.Length))
                 return 0;
 
             unsafe
             {
-                fixed (byte* pBuf = Buffer)
+                fixed (byte* pBuf = buffer)
                 {
                     // The 64-byte buffer is reinterpreted in place as the report struct, so the
                     // struct layout must match the report bytes exactly, with the report ID as the
                     // first byte.
-                    get = *(Reports.GetRuntimeInformationUsageValuesReport*)pBuf;
+                    usageReport = *(Reports.GetRuntimeInformationUsageValuesReport*)pBuf;
                 }
             }
 
@@ -392,25 +389,25 @@ internal class PlugInHost : ITarmacHostInterface
             switch (sensorIndex + 1)
             {
                 case 1:
-                    returnValue = Convert.ToInt32(get.UsageValue1);
+                    returnValue = Convert.ToInt32(usageReport.UsageValue1);
                     break;
                 case 2:
-                    returnValue = Convert.ToInt32(get.UsageValue2);
+                    returnValue = Convert.ToInt32(usageReport.UsageValue2);
                     break;
                 case 3:
-                    returnValue = Convert.ToInt32(get.UsageValue3);
+                    returnValue = Convert.ToInt32(usageReport.UsageValue3);
                     break;
                 case 4:
-                    returnValue = Convert.ToInt32(get.UsageValue4);
+                    returnValue = Convert.ToInt32(usageReport.UsageValue4);
                     break;
                 case 5:
-                    returnValue = Convert.ToInt32(get.UsageValue5);
+                    returnValue = Convert.ToInt32(usageReport.UsageValue5);
                     break;
                 case 6:
-                    returnValue = Convert.ToInt32(get.UsageValue6);
+                    returnValue = Convert.ToInt32(usageReport.UsageValue6);
                     break;
                 case 7:
-                    returnValue = Convert.ToInt32(get.UsageValue7);
+                    returnValue = Convert.ToInt32(usageReport.UsageValue7);
                     break;
             }
         }
@@ -431,8 +428,7 @@ internal class PlugInHost : ITarmacHostInterface
     {
         try
         {
-            Reports.GetRuntimeInformationStatisticsReport infoStat;
-            infoStat = new Reports.GetRuntimeInformationStatisticsReport();
+            Reports.GetRuntimeInformationStatisticsReport infoStat = new Reports.GetRuntimeInformationStatisticsReport();
             int size = 64;
             // This rate describes the whole controller, so sensorIndex is not used. It returns -1
             // when the read fails or the turnaround time is not positive.
@@ -471,7 +467,7 @@ internal class PlugInHost : ITarmacHostInterface
     {
         // The result stays -1 when no known ADC marker is found, when the index is out of range
         // for the matched ADC, or when a lookup throws.
-        int pgaValueSeleted = -1;
+        int pgaValueSelected = -1;
         try
         {
             int pgaIndexSelected = ViewModel.Devices[controllerIndex].Sensors[sensorIndex].GetPgaIndex();
@@ -489,28 +485,28 @@ internal class PlugInHost : ITarmacHostInterface
                 switch (pgaIndexSelected)
                 {
                     case 0:
-                        pgaValueSeleted = 1;
+                        pgaValueSelected = 1;
                         break;
                     case 1:
-                        pgaValueSeleted = 2;
+                        pgaValueSelected = 2;
                         break;
                     case 2:
-                        pgaValueSeleted = 4;
+                        pgaValueSelected = 4;
                         break;
                     case 3:
-                        pgaValueSeleted = 8;
+                        pgaValueSelected = 8;
                         break;
                     case 4:
-                        pgaValueSeleted = 16;
+                        pgaValueSelected = 16;
                         break;
                     case 5:
-                        pgaValueSeleted = 32;
+                        pgaValueSelected = 32;
                         break;
                     case 6:
-                        pgaValueSeleted = 64;
+                        pgaValueSelected = 64;
                         break;
                     case 7:
-                        pgaValueSeleted = 64;
+                        pgaValueSelected = 64;
                         break;
                 }
             }
@@ -521,22 +517,22 @@ internal class PlugInHost : ITarmacHostInterface
                 switch (pgaIndexSelected)
                 {
                     case 0:
-                        pgaValueSeleted = 1;
+                        pgaValueSelected = 1;
                         break;
                     case 1:
-                        pgaValueSeleted = 2;
+                        pgaValueSelected = 2;
                         break;
                     case 2:
-                        pgaValueSeleted = 4;
+                        pgaValueSelected = 4;
                         break;
                     case 3:
-                        pgaValueSeleted = 8;
+                        pgaValueSelected = 8;
                         break;
                     case 4:
-                        pgaValueSeleted = 16;
+                        pgaValueSelected = 16;
                         break;
                     case 5:
-                        pgaValueSeleted = 32;
+                        pgaValueSelected = 32;
                         break;
                 }
             }
@@ -547,10 +543,10 @@ internal class PlugInHost : ITarmacHostInterface
                 switch (pgaIndexSelected)
                 {
                     case 0:
-                        pgaValueSeleted = 64;
+                        pgaValueSelected = 64;
                         break;
                     case 1:
-                        pgaValueSeleted = 128;
+                        pgaValueSelected = 128;
                         break;
                 }
             }
@@ -561,28 +557,28 @@ internal class PlugInHost : ITarmacHostInterface
                 switch (pgaIndexSelected)
                 {
                     case 0:
-                        pgaValueSeleted = 1;
+                        pgaValueSelected = 1;
                         break;
                     case 1:
-                        pgaValueSeleted = 2;
+                        pgaValueSelected = 2;
                         break;
                     case 2:
-                        pgaValueSeleted = 4;
+                        pgaValueSelected = 4;
                         break;
                     case 3:
-                        pgaValueSeleted = 8;
+                        pgaValueSelected = 8;
                         break;
                     case 4:
-                        pgaValueSeleted = 16;
+                        pgaValueSelected = 16;
                         break;
                     case 5:
-                        pgaValueSeleted = 32;
+                        pgaValueSelected = 32;
                         break;
                     case 6:
-                        pgaValueSeleted = 64;
+                        pgaValueSelected = 64;
                         break;
                     case 7:
-                        pgaValueSeleted = 128;
+                        pgaValueSelected = 128;
                         break;
                 }
             }
@@ -592,7 +588,7 @@ internal class PlugInHost : ITarmacHostInterface
             TalvaToLog.ApplicationLog?.LogError($"[PlugInHost].GetSensorPGA.", err.ItsRenderExceptionShort());
         }
 
-        return pgaValueSeleted;
+        return pgaValueSelected;
     }
 
     public void SetSensorPGA(int controllerIndex, int sensorIndex, byte gain)
@@ -609,7 +605,7 @@ internal class PlugInHost : ITarmacHostInterface
             gainReport.Gain5 = 0;
             gainReport.Gain6 = 0;
             gainReport.Gain7 = 0;
-            gainReport.ReportID = 36;
+            gainReport.ReportID = TalvaToHID.REPORT_ID_GAIN;
 
             // Only the entry for the chosen sensor carries the gain; the other six stay 0. A
             // sensor index outside 0 to 6 returns before anything is sent.
@@ -657,15 +653,11 @@ internal class PlugInHost : ITarmacHostInterface
         int returnValue = -1;
         try
         {
-            Reports.GetRuntimeInformationStatisticsReport infoStat;
-            infoStat = new Reports.GetRuntimeInformationStatisticsReport();
+            Reports.GetRuntimeInformationStatisticsReport infoStat = new Reports.GetRuntimeInformationStatisticsReport();
             int size = 64;
             // The return value of the read is ignored. If the read fails, infoStat keeps its
             // default zeroed fields, each turnaround time is 0, and the result is -1.
             TalvaToHID.GetHidInformationStatisticsReport(ViewModel.Devices[controllerIndex].Device.DevicePath, ref infoStat, ref size);
-
-            System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo("nb-NO");
-            ci.NumberFormat.NumberDecimalDigits = 0;
 
             // The sensor index selects one of seven per-usage turnaround times. Each uses the same
             // formula as GetSensorHidRate: a time of 500 gives 2000. An index outside 0 to 6 keeps
@@ -762,20 +754,20 @@ internal class PlugInHost : ITarmacHostInterface
             if (handle == IntPtr.Zero)
                 return 0;
 
-            Reports.GetHardwareInformationReport HardwareInfo;
+            Reports.GetHardwareInformationReport hardwareInfo;
             int size = 64;
 
             byte[] outReport = new byte[size];
             // The first byte selects the hardware information report to read. The per-sensor usage
             // type is then taken from the reinterpreted 64-byte struct.
-            outReport[0] = 0x040;
+            outReport[0] = TalvaToHID.REPORT_ID_HARDWARE_INFORMATION;
 
             if (HIDInterop.HidD_GetInputReport(handle, outReport, size))
             {
                 unsafe
                 {
                     fixed (byte* buff = outReport)
-                        HardwareInfo = *(Reports.GetHardwareInformationReport*)buff;
+                        hardwareInfo = *(Reports.GetHardwareInformationReport*)buff;
                 }
 
                 // Sensor indices 0 to 6 map to the seven usage type fields. Any other index, or a
@@ -783,25 +775,25 @@ internal class PlugInHost : ITarmacHostInterface
                 switch (sensorIndex + 1)
                 {
                     case 1:
-                        returnValue = HardwareInfo.UsageType1;
+                        returnValue = hardwareInfo.UsageType1;
                         break;
                     case 2:
-                        returnValue = HardwareInfo.UsageType2;
+                        returnValue = hardwareInfo.UsageType2;
                         break;
                     case 3:
-                        returnValue = HardwareInfo.UsageType3;
+                        returnValue = hardwareInfo.UsageType3;
                         break;
                     case 4:
-                        returnValue = HardwareInfo.UsageType4;
+                        returnValue = hardwareInfo.UsageType4;
                         break;
                     case 5:
-                        returnValue = HardwareInfo.UsageType5;
+                        returnValue = hardwareInfo.UsageType5;
                         break;
                     case 6:
-                        returnValue = HardwareInfo.UsageType6;
+                        returnValue = hardwareInfo.UsageType6;
                         break;
                     case 7:
-                        returnValue = HardwareInfo.UsageType7;
+                        returnValue = hardwareInfo.UsageType7;
                         break;
                 }
             }
