@@ -14,8 +14,8 @@ namespace TalvaTo.App.Crypt
         /// <returns>Hashed password</returns>
         public static string HashSHA512(string password)
         {
-            UnicodeEncoding rt2 = new UnicodeEncoding();
-            byte[] stringBuffer = rt2.GetBytes(password);
+            UnicodeEncoding encoding = new UnicodeEncoding();
+            byte[] stringBuffer = encoding.GetBytes(password);
 
             SHA512Managed sha512 = new SHA512Managed();
             return Convert.ToBase64String(sha512.ComputeHash(stringBuffer));
@@ -28,8 +28,8 @@ namespace TalvaTo.App.Crypt
         /// <returns>Hashed password</returns>
         public static string HashSHA256(string password)
         {
-            UnicodeEncoding rt2 = new UnicodeEncoding();
-            byte[] stringBuffer = rt2.GetBytes(password);
+            UnicodeEncoding encoding = new UnicodeEncoding();
+            byte[] stringBuffer = encoding.GetBytes(password);
 
             SHA256Managed sha256 = new SHA256Managed();
             return Convert.ToBase64String(sha256.ComputeHash(stringBuffer));
@@ -42,8 +42,8 @@ namespace TalvaTo.App.Crypt
         /// <returns>Hashed password</returns>
         public static string HashSHA384(string password)
         {
-            UnicodeEncoding rt1 = new UnicodeEncoding();
-            byte[] stringBuffer = rt1.GetBytes(password);
+            UnicodeEncoding encoding = new UnicodeEncoding();
+            byte[] stringBuffer = encoding.GetBytes(password);
 
             SHA384Managed sha384 = new SHA384Managed();
             return Convert.ToBase64String(sha384.ComputeHash(stringBuffer));
@@ -56,8 +56,8 @@ namespace TalvaTo.App.Crypt
         /// <returns>Hashed password</returns>
         public static string HashSHA1(string password)
         {
-            UnicodeEncoding rt1 = new UnicodeEncoding();
-            byte[] stringBuffer = rt1.GetBytes(password);
+            UnicodeEncoding encoding = new UnicodeEncoding();
+            byte[] stringBuffer = encoding.GetBytes(password);
 
             SHA1Managed sha1 = new SHA1Managed();
             return Convert.ToBase64String(sha1.ComputeHash(stringBuffer));
@@ -70,9 +70,6 @@ namespace TalvaTo.App.Crypt
         /// <returns>Hashed password</returns>
         public static string HashMD5(string password)
         {
-            UnicodeEncoding ue = new UnicodeEncoding();
-            byte[] stringBuffer = ue.GetBytes(password);
-
             using (var md5Hash = MD5.Create())
             {
                 byte[] data = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(password));

@@ -8,7 +8,7 @@ using System.Linq;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Win32Support = TalvaTo.App.Detector.Enums;
+using TalvaTo.App.Detector.Enums;
 
 namespace TalvaTo.App.Detector
 {
@@ -278,9 +278,9 @@ namespace TalvaTo.App.Detector
 
         private void UpdateDetector(DeviceChangeType devType)
         {
-            TalvaToDevice cm5;
+            TalvaToDevice controller;
             //Get a handle to the HID class
-            Guid guid = TalvaToHID.GUID_DEVINTERFACE_HID; ;
+            Guid guid = TalvaToHID.GUID_DEVINTERFACE_HID;
             IntPtr deviceInfo = SetupDiGetClassDevs(ref guid, null, IntPtr.Zero, (uint)(DiGetClassFlags.DIGCF_DEVICEINTERFACE | DiGetClassFlags.DIGCF_PRESENT));
             if (deviceInfo.ToInt64() == -1) return;
 
@@ -318,30 +318,30 @@ namespace TalvaTo.App.Detector
                             {
                                 try
                                 {
-                                    cm5 = new TalvaToDevice(detailData.DevicePath, this.NotifyExecute);
+                                    controller = new TalvaToDevice(detailData.DevicePath, this.NotifyExecute);
 
-                                    if (IsTalvaToDevice(cm5))
+                                    if (IsTalvaToDevice(controller))
                                     {
-                                        if (!Controllers.Contains(cm5) && devType == DeviceChangeType.DeviceArrival)
+                                        if (!Controllers.Contains(controller) && devType == DeviceChangeType.DeviceArrival)
                                         {
-                                            cm5.RetrieveDeviceInformation(this.UserID);
+                                            controller.RetrieveDeviceInformation(this.UserID);
 
-                                            if (cm5.DeviceType == Win32Support.DeviceType.NOTFOUND)
+                                            if (controller.DeviceType == DeviceType.NOTFOUND)
                                             {
                                                 System.Threading.Thread.Sleep(1000);
 
-                                                cm5.RetrieveDeviceInformation(this.UserID);
+                                                controller.RetrieveDeviceInformation(this.UserID);
                                             }
 
                                             //Add Controller to list
-                                            Controllers.Add(cm5);
+                                            Controllers.Add(controller);
 
-                                            this.onInserted?.Invoke(this, cm5);
+                                            this.onInserted?.Invoke(this, controller);
                                         }
 
                                         if (devType == DeviceChangeType.DeviceRemoval)
                                         {
-                                            active.Add(cm5);
+                                            active.Add(controller);
                                         }
                                     }
                                 }
@@ -417,7 +417,7 @@ namespace TalvaTo.App.Detector
             {
                 string[] originalComList = null;
 
-                List<TalvaToComPortData> deviceListOrginal = new List<TalvaToComPortData>();
+                List<TalvaToComPortData> deviceListOriginal = new List<TalvaToComPortData>();
 
                 #region First Build a List of ALL Available Registry Keys
 
@@ -438,9 +438,9 @@ namespace TalvaTo.App.Detector
                                 deviceData.Name = message;
                                 deviceData.ComPort = rkValue0;
 
-                                if (deviceListOrginal.Exists(tag => tag.Name == message && tag.ComPort == rkValue0) == false)
+                                if (deviceListOriginal.Exists(tag => tag.Name == message && tag.ComPort == rkValue0) == false)
                                 {
-                                    deviceListOrginal.Add(deviceData);
+                                    deviceListOriginal.Add(deviceData);
                                 }
                             }
                         }
@@ -459,9 +459,9 @@ namespace TalvaTo.App.Detector
                 string[] comList = null;
                 bool newDeviceDetected = false;
 
-                TalvaToComPortData TalvaTocomList = new TalvaToComPortData();
+                TalvaToComPortData detectedComPort = new TalvaToComPortData();
 
-                int mst2 = 0;
+                int millisecondsWaited = 0;
                 do
                 {
                     System.Threading.Thread.Sleep(300);
@@ -485,22 +485,22 @@ namespace TalvaTo.App.Detector
                                     deviceData.Name = message;
                                     deviceData.ComPort = rkValue1;
 
-                                    if (deviceListOrginal.Exists(tag => tag.Name == message && tag.ComPort == rkValue1) == false)
+                                    if (deviceListOriginal.Exists(tag => tag.Name == message && tag.ComPort == rkValue1) == false)
                                     {
                                         newDeviceDetected = true;
-                                        TalvaTocomList = deviceData;
+                                        detectedComPort = deviceData;
                                     }
                                 }
                             }
                         }
                     }
 
-                    mst2 += 300;
-                } while (mst2 < millisecondsToWait && newDeviceDetected == false);
+                    millisecondsWaited += 300;
+                } while (millisecondsWaited < millisecondsToWait && newDeviceDetected == false);
 
                 if (newDeviceDetected == true)
                 {
-                    return TalvaTocomList;
+                    return detectedComPort;
                 }
 
                 #endregion
@@ -536,7 +536,7 @@ namespace TalvaTo.App.Detector
 
                 string[] originalComList = null;
 
-                List<TalvaToComPortData> deviceListOrginal = new List<TalvaToComPortData>();
+                List<TalvaToComPortData> deviceListOriginal = new List<TalvaToComPortData>();
 
                 if (IsSERIALCOMM == true)
                 {
@@ -555,9 +555,9 @@ namespace TalvaTo.App.Detector
                                 deviceData.Name = message;
                                 deviceData.ComPort = rkValue0;
 
-                                if (deviceListOrginal.Exists(tag => tag.Name == message && tag.ComPort == rkValue0) == false)
+                                if (deviceListOriginal.Exists(tag => tag.Name == message && tag.ComPort == rkValue0) == false)
                                 {
-                                    deviceListOrginal.Add(deviceData);
+                                    deviceListOriginal.Add(deviceData);
                                 }
                             }
                         }
@@ -572,9 +572,9 @@ namespace TalvaTo.App.Detector
                 string[] comList = null;
                 bool newDeviceDetected = false;
 
-                TalvaToComPortData TalvaTocomList = new TalvaToComPortData();
+                TalvaToComPortData detectedComPort = new TalvaToComPortData();
 
-                int mst2 = 0;
+                int millisecondsWaited = 0;
                 do
                 {
                     System.Threading.Thread.Sleep(300);
@@ -598,22 +598,22 @@ namespace TalvaTo.App.Detector
                                     deviceData.Name = message;
                                     deviceData.ComPort = rkValue1;
 
-                                    if (deviceListOrginal.Exists(tag => tag.Name == message && tag.ComPort == rkValue1) == false)
+                                    if (deviceListOriginal.Exists(tag => tag.Name == message && tag.ComPort == rkValue1) == false)
                                     {
                                         newDeviceDetected = true;
-                                        TalvaTocomList = deviceData;
+                                        detectedComPort = deviceData;
                                     }
                                 }
                             }
                         }
                     }
 
-                    mst2 += 300;
-                } while (mst2 < millisecondsToWait && newDeviceDetected == false);
+                    millisecondsWaited += 300;
+                } while (millisecondsWaited < millisecondsToWait && newDeviceDetected == false);
 
                 if (newDeviceDetected == true)
                 {
-                    return TalvaTocomList;
+                    return detectedComPort;
                 }
 
                 #endregion

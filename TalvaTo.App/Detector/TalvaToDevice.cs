@@ -65,12 +65,12 @@ namespace TalvaTo.App.Detector
         private String _firmwareSoftwareIDOverrideString = string.Empty;
 
         private bool _hasBetaFirmware = false;
-        private bool _isUpdatingFirmware = false;
-        private bool _isUpdatingBootloder = false;
+        private bool _isRetrievingOnlineFirmware = false;
+        private bool _isRetrievingOnlineBootloader = false;
         private Enums.GatheringStatus _gatheringStatus = Enums.GatheringStatus.NotRunning;
         private List<Services.Firmware.DeviceFirmwareResult> _parallelFirmwareItems = new List<Services.Firmware.DeviceFirmwareResult>();
         private List<Services.Firmware.DeviceFirmwareResult> _parallelBootloaderItems = new List<Services.Firmware.DeviceFirmwareResult>();
-        private readonly object _renderObject = new object();
+        private readonly object _retrieveLock = new object();
 
         #region Public Properties
         public DateTime UpSince
@@ -660,16 +660,16 @@ namespace TalvaTo.App.Detector
             set { _firmwareSoftwareIDOverrideString = value; }
         }
 
-        private bool _isRetrievingOnlineFirmware
+        private bool IsRetrievingOnlineFirmware
         {
-            get { return _isUpdatingFirmware; }
-            set { _isUpdatingFirmware = value; }
+            get { return _isRetrievingOnlineFirmware; }
+            set { _isRetrievingOnlineFirmware = value; }
         }
 
-        private bool _isRetrievingOnlineBootloader
+        private bool IsRetrievingOnlineBootloader
         {
-            get { return _isUpdatingBootloder; }
-            set { _isUpdatingBootloder = value; }
+            get { return _isRetrievingOnlineBootloader; }
+            set { _isRetrievingOnlineBootloader = value; }
         }
 
         public Enums.GatheringStatus GatheringStatus
@@ -719,21 +719,8 @@ namespace TalvaTo.App.Detector
         /// <param name="notifyExecute"></param>
         public TalvaToDevice(String devicePath, List<Object> notifyExecute)
         {
-            // Field initialisers already set these defaults. Reassigning them here keeps this
-            // constructor's starting state explicit.
-            _upSince = DateTime.MinValue;
-            _hidLogiMaxValue = 2147483647u;
-            _sensors = new ObservableCollection<TalvaToDeviceSensor>();
-            _buttons = new ObservableCollection<TalvaToDeviceButton>();
-            // This list is immediately replaced by the caller's list, which is shared by
-            // reference. Subscribers added to it later will still be notified.
-            _notifyExecute = new List<Object>();
-            _firmwareSoftwareIDOverrideString = string.Empty;
-            _parallelFirmwareItems = new List<Services.Firmware.DeviceFirmwareResult>();
-            _parallelBootloaderItems = new List<Services.Firmware.DeviceFirmwareResult>();
-            _renderObject = new object();
-            BufferSize = 64;
-
+            // The caller's list is shared by reference, so subscribers added to it later are
+            // still notified.
             NotifyEventSubscribers = notifyExecute;
 
             DevicePath = devicePath;
@@ -743,9 +730,9 @@ namespace TalvaTo.App.Detector
                 // For example, "...vid_1a2b&pid_3c4d..." gives "1a2b" and "3c4d". If "vid_" is
                 // absent, IndexOf returns -1 and the read starts at index 3 instead of failing. A
                 // path too short for that read throws, and the error is logged and rethrown.
-                String tmp = devicePath.ToLower();
-                VendorID = tmp.Substring(tmp.IndexOf("vid_") + 4, 4);
-                ProductID = tmp.Substring(tmp.IndexOf("pid_") + 4, 4);
+                String lowerCasePath = devicePath.ToLower();
+                VendorID = lowerCasePath.Substring(lowerCasePath.IndexOf("vid_") + 4, 4);
+                ProductID = lowerCasePath.Substring(lowerCasePath.IndexOf("pid_") + 4, 4);
             }
             catch (Exception)
             {
@@ -1030,8 +1017,8 @@ namespace TalvaTo.App.Detector
                 HardwareInformation;
             HID.Reports.GetHardwareInformationButtonsReport hardwareInformationButtons =
                 HardwareInformationButtons;
-            HID.Reports.GetRuntimeInformationMinMaxReport RuntimeInformationMinMax =
-                this.RuntimeInformationMinMax;
+            HID.Reports.GetRuntimeInformationMinMaxReport runtimeInformationMinMax =
+                RuntimeInformationMinMax;
             HID.Reports.GetRuntimeInformationSampleUsageReport runtimeInformationSampleUsage =
                 RuntimeInformationSampleUsage;
             HID.Reports.GetRuntimeInformationStatisticsReport runtimeInformationStatistics =
@@ -1061,7 +1048,7 @@ namespace TalvaTo.App.Detector
             {
                 HardwareInformation = hardwareInformation;
                 HardwareInformationButtons = hardwareInformationButtons;
-                this.RuntimeInformationMinMax = RuntimeInformationMinMax;
+                RuntimeInformationMinMax = runtimeInformationMinMax;
                 RuntimeInformationSampleUsage = runtimeInformationSampleUsage;
                 RuntimeInformationStatistics = runtimeInformationStatistics;
                 RuntimeInformationUsageValues = runtimeInformationUsageValues;
@@ -1639,13 +1626,13 @@ namespace TalvaTo.App.Detector
             // The flag is tested and set under the lock, so only one firmware retrieval runs at a
             // time. A second call while one is running returns at once, without a result or a
             // notification.
-            lock (_renderObject)
+            lock (_retrieveLock)
             {
-                if (_isRetrievingOnlineFirmware == true)
+                if (IsRetrievingOnlineFirmware == true)
                 {
                     return;
                 }
-                _isRetrievingOnlineFirmware = true;
+                IsRetrievingOnlineFirmware = true;
             }
             try
             {
@@ -1678,9 +1665,9 @@ namespace TalvaTo.App.Detector
             }
             finally
             {
-                lock (_renderObject)
+                lock (_retrieveLock)
                 {
-                    _isRetrievingOnlineFirmware = false;
+                    IsRetrievingOnlineFirmware = false;
                 }
             }
         }
@@ -1689,13 +1676,13 @@ namespace TalvaTo.App.Detector
         /// </summary>
         public async void RetrieveBootloaderParallelAsync(Boolean isBeta)
         {
-            lock (_renderObject)
+            lock (_retrieveLock)
             {
-                if (_isRetrievingOnlineBootloader == true)
+                if (IsRetrievingOnlineBootloader == true)
                 {
                     return;
                 }
-                _isRetrievingOnlineBootloader = true;
+                IsRetrievingOnlineBootloader = true;
             }
             try
             {
@@ -1724,9 +1711,9 @@ namespace TalvaTo.App.Detector
             }
             finally
             {
-                lock (_renderObject)
+                lock (_retrieveLock)
                 {
-                    _isRetrievingOnlineBootloader = false;
+                    IsRetrievingOnlineBootloader = false;
                 }
             }
         }
@@ -1924,7 +1911,7 @@ namespace TalvaTo.App.Detector
                                     device.HidLogicalMaxValue);
                     };
 
-                UInt32 value, bitSetter;
+                UInt32 value, bitMask;
                 // The button usage slot is resolved once, before the loop. If the hardware
                 // information report changes while gathering runs, the thread keeps the slot it
                 // found at start until it is restarted.
@@ -2027,7 +2014,7 @@ namespace TalvaTo.App.Detector
                                 // mask 8. Math.Pow returns a double, and above bit 31 the
                                 // conversion would overflow a UInt32. GetCountOfButtons caps the
                                 // count at 32, so i stays within 0..31.
-                                bitSetter = Convert.ToUInt32(Math.Pow(2, i));
+                                bitMask = Convert.ToUInt32(Math.Pow(2, i));
                                 // A pressed button is drawn as a full bar. The bar value is the
                                 // logical maximum mapped through the button's bar type, and a
                                 // released button shows 0.
@@ -2037,31 +2024,31 @@ namespace TalvaTo.App.Detector
                                 switch (usageType)
                                 {
                                     case 1:
-                                        value = (usageReport.UsageValue1 & bitSetter) > 0 ? valueBarValue : (uint)0;
+                                        value = (usageReport.UsageValue1 & bitMask) > 0 ? valueBarValue : 0;
                                         device.Buttons[i].ValueBarValue = value;
                                         break;
                                     case 2:
-                                        value = (usageReport.UsageValue2 & bitSetter) > 0 ? valueBarValue : (uint)0;
+                                        value = (usageReport.UsageValue2 & bitMask) > 0 ? valueBarValue : 0;
                                         device.Buttons[i].ValueBarValue = value;
                                         break;
                                     case 3:
-                                        value = (usageReport.UsageValue3 & bitSetter) > 0 ? valueBarValue : (uint)0;
+                                        value = (usageReport.UsageValue3 & bitMask) > 0 ? valueBarValue : 0;
                                         device.Buttons[i].ValueBarValue = value;
                                         break;
                                     case 4:
-                                        value = (usageReport.UsageValue4 & bitSetter) > 0 ? valueBarValue : (uint)0;
+                                        value = (usageReport.UsageValue4 & bitMask) > 0 ? valueBarValue : 0;
                                         device.Buttons[i].ValueBarValue = value;
                                         break;
                                     case 5:
-                                        value = (usageReport.UsageValue5 & bitSetter) > 0 ? valueBarValue : (uint)0;
+                                        value = (usageReport.UsageValue5 & bitMask) > 0 ? valueBarValue : 0;
                                         device.Buttons[i].ValueBarValue = value;
                                         break;
                                     case 6:
-                                        value = (usageReport.UsageValue6 & bitSetter) > 0 ? valueBarValue : (uint)0;
+                                        value = (usageReport.UsageValue6 & bitMask) > 0 ? valueBarValue : 0;
                                         device.Buttons[i].ValueBarValue = value;
                                         break;
                                     case 7:
-                                        value = (usageReport.UsageValue7 & bitSetter) > 0 ? valueBarValue : (uint)0;
+                                        value = (usageReport.UsageValue7 & bitMask) > 0 ? valueBarValue : 0;
                                         device.Buttons[i].ValueBarValue = value;
                                         break;
                                 }

@@ -98,18 +98,18 @@ namespace TalvaTo.App.MessagesFromHQ
         {
             try
             {
-                XDocument rc24MessagesFromHQ = new XDocument(new XDeclaration("1.0", "utf-8", null));
+                XDocument xmlDoc = new XDocument(new XDeclaration("1.0", "utf-8", null));
 
-                XElement rc24MessagesFromHQItems = new XElement("TalvaToMessagesFromHQItems");
+                XElement rootElement = new XElement("TalvaToMessagesFromHQItems");
 
-                rc24MessagesFromHQ.Add(rc24MessagesFromHQItems);
+                xmlDoc.Add(rootElement);
 
                 foreach (TalvaToMessageFromHQItem item in this.Messages)
                 {
-                    rc24MessagesFromHQItems.Add(item.ToXElement());
+                    rootElement.Add(item.ToXElement());
                 }
 
-                rc24MessagesFromHQ.Save(filename);
+                xmlDoc.Save(filename);
             }
             catch (Exception ex)
             {
