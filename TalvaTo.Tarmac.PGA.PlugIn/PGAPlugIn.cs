@@ -47,14 +47,9 @@ namespace TalvaTo.Tarmac.PGA.PlugIn
         public List<TarmacMenuItem> GetSensorActionMenuItems(int controllerIndex, int sensorIndex)
         {
 #pragma warning disable CS8602 // Dereference of a possibly null reference.
-            HostInterface.GetSensorPGA(controllerIndex, sensorIndex);
-#pragma warning restore CS8602 // Dereference of a possibly null reference.
-
-
-#pragma warning disable CS8602 // Dereference of a possibly null reference.
             // The host's current gain for this sensor, used only to mark which radio item is
             // checked.
-            int sensorIndexPGA = HostInterface.GetSensorPGA(controllerIndex, sensorIndex);
+            int sensorPGA = HostInterface.GetSensorPGA(controllerIndex, sensorIndex);
 #pragma warning restore CS8602 // Dereference of a possibly null reference.
 
             // MenuItems is shared across calls and cleared here, so a list returned earlier is
@@ -72,13 +67,13 @@ namespace TalvaTo.Tarmac.PGA.PlugIn
             {
                 MenuItems.Add(new TarmacMenuItem() {Id = PGA_MENU_ID, Name = "PGA", IsSeparator = false, SubMenuItems = new List<TarmacMenuItem>()
                 {
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 1), Id = 0, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 2), Id = 1, Name = "2", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 4), Id = 2, Name = "4", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 8), Id = 3, Name = "8", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 16), Id = 4, Name = "16", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 32), Id = 5, Name = "32", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 64), Id = 6, Name = "64", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 1), Id = 0, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 2), Id = 1, Name = "2", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 4), Id = 2, Name = "4", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 8), Id = 3, Name = "8", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 16), Id = 4, Name = "16", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 32), Id = 5, Name = "32", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 64), Id = 6, Name = "64", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
                 }
                 });
             }
@@ -86,12 +81,12 @@ namespace TalvaTo.Tarmac.PGA.PlugIn
             {
                 MenuItems.Add(new TarmacMenuItem() {Id = PGA_MENU_ID, Name = "PGA", IsSeparator = false, SubMenuItems = new List<TarmacMenuItem>()
                 {
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 1), Id = 0, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 2), Id = 1, Name = "2", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 4), Id = 2, Name = "4", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 8), Id = 3, Name = "8", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 16), Id = 4, Name = "16", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 32), Id = 5, Name = "32", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 1), Id = 0, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 2), Id = 1, Name = "2", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 4), Id = 2, Name = "4", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 8), Id = 3, Name = "8", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 16), Id = 4, Name = "16", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 32), Id = 5, Name = "32", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
                 }
                 });
             }
@@ -99,8 +94,8 @@ namespace TalvaTo.Tarmac.PGA.PlugIn
             {
                 MenuItems.Add(new TarmacMenuItem() {Id = PGA_MENU_ID, Name = "PGA", IsSeparator = false, SubMenuItems = new List<TarmacMenuItem>()
                 {
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 64), Id = 0, Name = "64", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 128), Id = 1, Name = "128", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 64), Id = 0, Name = "64", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 128), Id = 1, Name = "128", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
                 }
             });
             }
@@ -108,14 +103,14 @@ namespace TalvaTo.Tarmac.PGA.PlugIn
             {
                 MenuItems.Add(new TarmacMenuItem() {Id = PGA_MENU_ID, Name = "PGA", IsSeparator = false, SubMenuItems = new List<TarmacMenuItem>()
                 {
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 1), Id = 0, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 2), Id = 1, Name = "2", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 4), Id = 2, Name = "4", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 8), Id = 3, Name = "8", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 16), Id = 4, Name = "16", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 32), Id = 5, Name = "32", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 64), Id = 6, Name = "64", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
-                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorIndexPGA == 128), Id = 7, Name = "128", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 1), Id = 0, Name = "1", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 2), Id = 1, Name = "2", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 4), Id = 2, Name = "4", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 8), Id = 3, Name = "8", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 16), Id = 4, Name = "16", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 32), Id = 5, Name = "32", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 64), Id = 6, Name = "64", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
+                    new TarmacMenuItem(){Enabled = true, IsRadio = true, IsChecked = (sensorPGA == 128), Id = 7, Name = "128", IsSeparator = false, ControllerIndex = controllerIndex, SensorIndex = sensorIndex , SubMenuItems = new List<TarmacMenuItem>() },
                 }
             });
             }

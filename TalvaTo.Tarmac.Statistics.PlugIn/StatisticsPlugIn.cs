@@ -46,9 +46,7 @@ public class StatisticsPlugIn : ITarmacPlugInInterface
 
 	public List<TarmacMenuItem> GetSensorActionMenuItems(int controllerIndex, int sensorIndex)
 	{
-		var items = new List<TarmacMenuItem>();
-
-		return items;
+		return new List<TarmacMenuItem>();
 	}
 
 	public string GetSensorExtraTextLine1(int controllerIndex, int sensorIndex)
@@ -227,7 +225,7 @@ public class StatisticsPlugIn : ITarmacPlugInInterface
 		int sensorMin = this.HostInterface.GetSensorCalibrationMinValue (controllerIndex, sensorIndex);
 		int sensorMax = this.HostInterface.GetSensorCalibrationMaxValue (controllerIndex, sensorIndex);
 
-		double calibrateRange = (double)(sensorMax - sensorMin);
+		double calibrateRange = sensorMax - sensorMin;
 		// An empty or inverted span, as before calibration, has no resolution to show.
 		if (calibrateRange <= 0)
 			return 0;
@@ -249,7 +247,7 @@ public class StatisticsPlugIn : ITarmacPlugInInterface
 		if (effectiveResolution > nativeResolution)
 			return 100.0;
 		else
-			return (effectiveResolution / (double)nativeResolution) * 100;
+			return (effectiveResolution / nativeResolution) * 100;
 	}
 
 	#endregion Public Methods
