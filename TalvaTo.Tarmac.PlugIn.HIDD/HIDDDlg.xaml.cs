@@ -130,11 +130,11 @@ namespace TalvaTo.Tarmac.PlugIn.HIDD
         private void ButtonHidSetDefaultSerial_Click(object sender, RoutedEventArgs e)
         {
             var now = DateTime.Now;
-            var invCulture = new System.Globalization.CultureInfo("en-US");
-            invCulture.NumberFormat.NumberDecimalDigits = 0;
+            var usCulture = new System.Globalization.CultureInfo("en-US");
+            usCulture.NumberFormat.NumberDecimalDigits = 0;
             // Builds a sortable local time with milliseconds, e.g. 2024-03-05T14:07:09.042; "D3"
             // pads the milliseconds to three digits.
-            TextBoxHidSerial.Text = $"{now.ToString("s")}.{now.Millisecond.ToString("D3", invCulture)}";
+            TextBoxHidSerial.Text = $"{now.ToString("s")}.{now.Millisecond.ToString("D3", usCulture)}";
         }
 
         private void ButtonHidSetDefaultModel_Click(object sender, RoutedEventArgs e)

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace TalvaTo.App.HID.Reports
 {
     /// <summary>
-    /// Input report 65: the current value of each of the seven usages.
+    /// Input report 0x41: the current value of each of the seven usages.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1, Size = 64)]
     public struct GetRuntimeInformationUsageValuesReport
@@ -71,7 +71,7 @@ namespace TalvaTo.App.HID.Reports
     }
 
     /// <summary>
-    /// Output report 36: the gain code of each usage.
+    /// Output report 0x24: the gain code of each usage.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1, Size = 64)]
     public struct SetGainReport
